@@ -1,0 +1,330 @@
+using System;
+using System.Runtime.InteropServices;
+using MediaController.Common;
+using MediaController.MediaServer;
+using MediaController.Utils;
+using UPNPAVTOOLKITlib;
+using UPNPLib;
+
+namespace MediaController.MediaRenderer
+{
+	/// <summary>
+	/// Polls a renderer's AVTransport for play state and track position; the event-sink callbacks
+	/// below take no action.
+	/// </summary>
+	internal class TrackPositionTracker : IDisposable, IEventSink2
+	{
+		private int transportInstanceId = -1;
+
+		private int rendererInstanceId = -1;
+
+		private int connID = -1;
+
+		private AVConnectionManagerClass connectionManager = new AVConnectionManagerClass();
+
+		private RenderingControlClass rendererClass = new RenderingControlClass();
+
+		private bool disposed;
+
+		private bool isInit;
+
+		private string currentState;
+
+		private TimeSpan currentTrackDuration;
+
+		private bool eventsAttached;
+
+		private string lastProtocol;
+
+		private TransportHelper transport;
+
+		private Renderer _renderer;
+
+		public PlayState CurrentState { get; private set; }
+
+		public TrackPositionTracker(Renderer renderer)
+		{
+			// Prefers a freshly discovered device for this UDN, keeping the caller's network
+			// interface address; falls back to the given renderer if discovery fails.
+			this._renderer = this.FindByUDN(renderer.UniqueDeviceName);
+			if (this._renderer == null)
+			{
+				this._renderer = renderer;
+			}
+			else
+			{
+				this._renderer.NetworkInterfaceIPAddress = renderer.NetworkInterfaceIPAddress;
+			}
+		}
+
+		/// <summary>
+		/// Returns null when no device has this UDN or it lacks the toolkit's device interface.
+		/// </summary>
+		private Renderer FindByUDN(string udn)
+		{
+			UPnPFinder uPnPFinder = new UPnPFinder();
+			UPnPDevice uPnPDevice = uPnPFinder.FindByUDN(udn);
+			if (uPnPDevice == null)
+			{
+				return null;
+			}
+			UPNPAVTOOLKITlib.IUPnPDevice iUPnPDevice = (object)uPnPDevice as UPNPAVTOOLKITlib.IUPnPDevice;
+			if (iUPnPDevice == null)
+			{
+				return null;
+			}
+			return new Renderer
+			{
+				InternalDevice = iUPnPDevice,
+				UniqueDeviceName = iUPnPDevice.UniqueDeviceName,
+				Name = iUPnPDevice.FriendlyName,
+				Description = iUPnPDevice.ModelName,
+				Manufacturer = iUPnPDevice.ManufacturerName,
+				ModelName = iUPnPDevice.ModelName,
+				ModelNumber = iUPnPDevice.ModelNumber,
+				DeviceIPAddress = Helper.GetDeviceIPAddress(iUPnPDevice)
+			};
+		}
+
+		private void Init(Renderer renderer, Server server)
+		{
+			try
+			{
+				if (!this.disposed)
+				{
+					this.connectionManager = new AVConnectionManagerClass();
+					this.rendererClass = new RenderingControlClass();
+					AVTransportClass aVTransportClass = new AVTransportClass();
+					this.transport = new TransportHelper(aVTransportClass);
+					this.connectionManager.Init(renderer.InternalDevice, server.InternalDevice, aVTransportClass, this.rendererClass);
+					this.isInit = true;
+				}
+			}
+			catch (SystemException)
+			{
+				if (this.transport != null)
+				{
+					Marshal.ReleaseComObject(this.transport.Transport);
+				}
+				if (this.rendererClass != null)
+				{
+					Marshal.ReleaseComObject(this.rendererClass);
+				}
+				if (this.connectionManager != null)
+				{
+					Marshal.ReleaseComObject(this.connectionManager);
+				}
+				this.transport = null;
+				this.rendererClass = null;
+				this.connectionManager = null;
+			}
+		}
+
+		private void ReattachEvents(Renderer renderer, Server server)
+		{
+			if (!this.eventsAttached && this.isInit)
+			{
+				// A negative connection id means no connection is prepared yet;
+				// PrepareForConnection fills the id and both instance ids.
+				if (this.connID < 0)
+				{
+					if (this.connectionManager == null)
+					{
+						this.connectionManager = new AVConnectionManagerClass();
+						this.rendererClass = new RenderingControlClass();
+						AVTransportClass aVTransportClass = new AVTransportClass();
+						this.transport = new TransportHelper(aVTransportClass);
+						try
+						{
+							this.connectionManager.Init(renderer.InternalDevice, server.InternalDevice, aVTransportClass, this.rendererClass);
+						}
+						catch
+						{
+							this.connectionManager = null;
+							return;
+						}
+					}
+					this.connectionManager.PrepareForConnection("", "", 0, "Input", ref this.connID, ref this.transportInstanceId, ref this.rendererInstanceId);
+				}
+				this.rendererClass.Advise(this.rendererInstanceId, this);
+				this.transport.Advise(this.transportInstanceId, this);
+				this.eventsAttached = true;
+			}
+		}
+
+		public void DetachEvents()
+		{
+			if (this.eventsAttached)
+			{
+				this.rendererClass.Unadvise(this.rendererInstanceId, this);
+				this.transport.Unadvise(this.transportInstanceId, this);
+				this.eventsAttached = false;
+				// Resetting these forces a new PrepareForConnection on reattach, and makes state
+				// read as STOPPED until then.
+				this.connID = -1;
+				this.transportInstanceId = -1;
+			}
+		}
+
+		private void GetStateFromRenderer()
+		{
+			if (this.isInit && this.transportInstanceId != -1)
+			{
+				if (!this.disposed)
+				{
+					string text = "";
+					string text2 = "";
+					string text3 = "";
+					try
+					{
+						this.transport.GetTransportInfo((uint)this.transportInstanceId, ref text, ref text2, ref text3);
+						// Upper-cased so the comparisons in GetCurrentState match regardless of
+						// the renderer's casing.
+						this.currentState = text.ToUpperInvariant();
+						return;
+					}
+					catch (StandardErrorException)
+					{
+						this.currentState = "STOPPED";
+						return;
+					}
+					catch (SystemException)
+					{
+						this.currentState = "STOPPED";
+						return;
+					}
+				}
+			}
+			else
+			{
+				this.currentState = "STOPPED";
+			}
+		}
+
+		internal PlayState GetCurrentState()
+		{
+			PlayState result;
+			this.GetStateFromRenderer();
+			string text;
+			if ((text = this.currentState) != null)
+			{
+				if (text == "PLAYING")
+				{
+					result = PlayState.Play;
+					return result;
+				}
+				if (text == "PAUSED_PLAYBACK")
+				{
+					result = PlayState.Pause;
+					return result;
+				}
+				if (text == "STOPPED")
+				{
+					result = PlayState.Stopped;
+					return result;
+				}
+				if (text == "TRANSITIONING")
+				{
+					result = PlayState.Transitioning;
+					return result;
+				}
+				if (text == "NO_MEDIA_PRESENT")
+				{
+					result = PlayState.NoMediaPresent;
+					return result;
+				}
+			}
+			// Any unlisted or null state string maps to UnKnown.
+			result = PlayState.UnKnown;
+			return result;
+		}
+
+		public PlayListItemPosition GetCurrentTrackPosition(PlayListItem item)
+		{
+			uint num = 0u;
+			string text = "";
+			string text2 = "";
+			string text3 = "";
+			string text4 = "";
+			string text5 = "";
+			int num2 = 0;
+			int num3 = 0;
+			if (!this.isInit)
+			{
+				this.Init(this._renderer, item.LibraryContainer.Server);
+			}
+			try
+			{
+				this.ReattachEvents(this._renderer, item.LibraryContainer.Server);
+				PlayState currentState = this.GetCurrentState();
+				this.CurrentState = currentState;
+				// Position is queried only while playing or paused; any other state returns zero
+				// times.
+				if (currentState == PlayState.Play || currentState == PlayState.Pause)
+				{
+					this.transport.GetPositionInfo((uint)this.transportInstanceId, ref num, ref text2, ref text, ref text3, ref text4, ref text5, ref num3, ref num2);
+					TimeSpan timeSpan = TimeSpan.Parse(text2);
+					// A zero duration, for example "0:00:00", falls back to the stored track
+					// duration.
+					if (timeSpan.TotalSeconds == 0.0)
+					{
+						timeSpan = this.currentTrackDuration;
+					}
+					return new PlayListItemPosition(timeSpan, TimeSpan.Parse(text4));
+				}
+			}
+			catch (SystemException)
+			{
+				this.DetachEvents();
+			}
+			return new PlayListItemPosition(TimeSpan.Zero, TimeSpan.Zero);
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		private void Dispose(bool disposing)
+		{
+			if (!this.disposed)
+			{
+				if (this.transport != null)
+				{
+					Marshal.ReleaseComObject(this.transport.Transport);
+				}
+				if (this.rendererClass != null)
+				{
+					Marshal.ReleaseComObject(this.rendererClass);
+				}
+				if (this.connectionManager != null)
+				{
+					Marshal.ReleaseComObject(this.connectionManager);
+				}
+				this.transport = null;
+				this.rendererClass = null;
+				this.connectionManager = null;
+				this.disposed = true;
+				// With isInit false and disposed true, Init does nothing, so later queries report
+				// STOPPED with zero position.
+				this.isInit = false;
+			}
+		}
+
+		/// <summary>
+		/// These callbacks take no action.
+		/// </summary>
+		public void OnStateChangedLong(string pszStateVariableName, int nValue)
+		{
+		}
+
+		public void OnStateChangedLongWithChannel(string pszStateVariableName, string pszChannel, int nValue)
+		{
+		}
+
+		public void OnStateChangedString(string pszStateVariableName, string pszValue)
+		{
+		}
+	}
+}
