@@ -1,12 +1,8 @@
-using MediaController.Managers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using MediaController.ViewUtils;
 using System.Windows.Media.Animation;
-using MediaController.MediaControlManager.Managers;
-using Microsoft.WindowsAPICodePack.Shell;
-using MediaController.LocalDatabaseManager.Managers;
 using System.Management;
 
 namespace MediaController

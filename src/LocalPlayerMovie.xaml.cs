@@ -3,9 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
 using MediaController.ViewUtils;
-using MediaController.Models;
 using MediaController.Common;
-using EasyContentShare;
 
 namespace MediaController
 {

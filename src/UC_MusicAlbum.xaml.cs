@@ -1,4 +1,3 @@
-using MediaController.Localization;
 using MediaController.Utils;
 using MediaController.ViewUtils;
 using System.Windows;

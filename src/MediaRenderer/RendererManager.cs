@@ -7,7 +7,6 @@ using System.Windows;
 using System.Xml.Linq;
 
 using UPNPLib;
-using MediaController.MediaRenderer.Controls;
 using MediaController.Utils;
 using MediaController.Formats;
 using MediaController.Common;

@@ -11,7 +11,6 @@ using Microsoft.Win32;
 using System.Text.RegularExpressions;
 using System.Net;
 using System.Net.NetworkInformation;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using UPNPAVTOOLKITlib;
 using MediaController.MediaRenderer;
 using System.Globalization;
@@ -23,7 +22,7 @@ using System.Windows.Documents;
 
 namespace MediaController.Utils
 {
-    class Helper
+    static class Helper
     {
         /// <summary>
         /// Depth-first search returning the first descendant of the given type, regardless of
@@ -103,7 +102,7 @@ namespace MediaController.Utils
         /// Replaces a loopback IP host with this machine's address so remote devices can reach the
         /// URL; host names are left alone.
         /// </summary>
-        public static Uri UrlCleanup( Uri uri )
+        public static Uri UrlCleanup( this Uri uri )
         {
             Uri uriCleaned = uri;
 
@@ -184,7 +183,7 @@ namespace MediaController.Utils
 
         }
 
-        public static DependencyObject FindParent( DependencyObject element, Type[] types )
+        public static DependencyObject FindParent( this DependencyObject element, params Type[] types )
         {
             foreach ( Type type in types )
             {
@@ -202,7 +201,7 @@ namespace MediaController.Utils
         /// Walks the visual tree upward from the element itself, which can match; returns null if
         /// nothing matches.
         /// </summary>
-        public static DependencyObject FindParent( DependencyObject element, Type type )
+        public static DependencyObject FindParent( this DependencyObject element, Type type )
         {
             DependencyObject parent = element;
 
@@ -425,7 +424,7 @@ namespace MediaController.Utils
             }
         }
 
-        public static ScrollViewer GetScrollViewer( DependencyObject o )
+        public static ScrollViewer GetScrollViewer( this DependencyObject o )
         {
             if ( o == null )
                 return null;

@@ -9,12 +9,9 @@ namespace MediaController.ViewModels
     using System.Windows.Input;
     using MediaController.Common;
     using MediaController.MediaServer;
-    using MediaController.Settings;
     using MediaController.Properties;
     using MediaController.Views;
-    using MediaController.Views.Util;
     using MediaController.ViewUtils;
-    using MediaController.Renderer;
     using MediaController.Utils;
     using System.ComponentModel;
 

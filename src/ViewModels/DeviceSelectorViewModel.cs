@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using System.Windows.Media.Animation;
 using MediaController.Common;
 using MediaController.MediaRenderer;
-using MediaController.ServerManagement;
 using MediaController.Utils;
 using MediaController.ViewUtils;
 using MediaController.Views;

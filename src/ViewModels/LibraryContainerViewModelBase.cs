@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 
-using MediaController.UserDataService;
 using MediaController.Utils;
 using MediaController.MediaRenderer;
 using MediaController.Properties;

@@ -1,7 +1,5 @@
-using MediaController.Models;
 using MediaController.Utils;
 using MediaController.ViewUtils;
-using ScenarioEditor.Views;
 using System;
 using System.Windows.Input;
 using System.Net;

@@ -45,7 +45,7 @@ namespace MediaController.ViewUtils
             popupMessage.imgInfo.Visibility = Visibility.Hidden;
             popupMessage.imgQuestion.Visibility = Visibility.Hidden;
             popupMessage.imgWarning.Visibility = Visibility.Hidden;
-            if (eIconType == MsgBoxIconType.Exclamation)
+            if (eIconType == MsgBoxIconType.Warning)
             {
                 popupMessage.imgWarning.Visibility = Visibility.Visible;
             }

@@ -9,7 +9,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Markup;
 using MediaController.ViewModels;
 using MediaController.ViewUtils;
-using MediaController.Views.Common;
 using MediaController.Views.DeviceControl;
 using MediaController.Utils;
 using MediaController.Common;

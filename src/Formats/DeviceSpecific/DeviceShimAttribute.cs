@@ -2,7 +2,6 @@ namespace MediaController.Formats.DeviceSpecific
 {
     using System;
 
-    using MediaController.Concurrency;
     using MediaController.Views.Setting;
     using MediaController.Utils;
 

@@ -1,4 +1,3 @@
-using PeakClasses.PeakLogData;
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -13,7 +12,6 @@ using MediaController.Common;
 using MediaController.Utils;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
-using MediaController.Views.MediaServer;
 
 namespace MediaController.Views.DeviceControl
 {
@@ -381,7 +379,7 @@ namespace MediaController.Views.DeviceControl
         {
 
             ((Application.Current.MainWindow as PeakMain).Resources["DeviceNameDown"] as Storyboard).Completed += DeviceControl_Completed;
-            (((Application.Current.MainWindow as PeakMain).Resources["DeviceNameDown"] as Storyboard).Begin(Application.Current.MainWindow as PeakMain));
+            ((Application.Current.MainWindow as PeakMain).Resources["DeviceNameDown"] as Storyboard).Begin(Application.Current.MainWindow as PeakMain);
 
             DoubleAnimationUsingKeyFrames dbKeyframe = new DoubleAnimationUsingKeyFrames();
             SplineDoubleKeyFrame keyframe_1 = new SplineDoubleKeyFrame(1.0, TimeSpan.FromSeconds(0.5), new KeySpline(0.000, 1.000, 1.000, 1.000));
