@@ -25,7 +25,7 @@ namespace MediaController.Common
                     Type t = wmplss;
                     // Passes a one-element argument array holding null, because the control-panel
                     // method takes one parameter.
-                    t.InvokeMember("showShareMediaCPL", BindingFlags.InvokeMethod | BindingFlags.Public, null, obj, new object[1]);
+                    t.InvokeMember("showShareMediaCPL", BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Instance, null, obj, new object[1]);
                 }
             }
             catch (Exception ex)
@@ -53,12 +53,12 @@ namespace MediaController.Common
                     Type wmplss = asm.GetType("WMLSS.WindowsMediaLibrarySharingServicesClass");
                     object obj = asm.CreateInstance(wmplss.FullName);
                     wmplss.InvokeMember(
-                        "userHomeMediaSharingState", BindingFlags.SetProperty | BindingFlags.Public, null, obj, new object[] { value });
+                        "userHomeMediaSharingState", BindingFlags.SetProperty | BindingFlags.Public | BindingFlags.Instance, null, obj, new object[] { value });
 
                     // Both properties get the same value, so turning sharing off also withdraws
                     // access for all devices.
                     wmplss.InvokeMember(
-                        "allowSharingToAllDevices", BindingFlags.SetProperty | BindingFlags.Public, null, obj, new object[] { value });
+                        "allowSharingToAllDevices", BindingFlags.SetProperty | BindingFlags.Public | BindingFlags.Instance, null, obj, new object[] { value });
                 }
 
             }
@@ -96,7 +96,7 @@ namespace MediaController.Common
                     Type wmplss = asm.GetType("WMLSS.WindowsMediaLibrarySharingServicesClass");
                     object obj = asm.CreateInstance(wmplss.FullName);
                     object bresult = wmplss.InvokeMember(
-                        "userHomeMediaSharingState", BindingFlags.GetProperty | BindingFlags.Public, null, obj, null);
+                        "userHomeMediaSharingState", BindingFlags.GetProperty | BindingFlags.Public | BindingFlags.Instance, null, obj, null);
                     return (bool)bresult;
 
                 }
@@ -124,7 +124,7 @@ namespace MediaController.Common
                     Type wmplss = asm.GetType("WMLSS.WindowsMediaLibrarySharingServicesClass");
                     object obj = asm.CreateInstance(wmplss.FullName);
                     object bresult = wmplss.InvokeMember(
-                        "userHomeMediaSharingLibraryName", BindingFlags.GetProperty | BindingFlags.Public, null, obj, null);
+                        "userHomeMediaSharingLibraryName", BindingFlags.GetProperty | BindingFlags.Public | BindingFlags.Instance, null, obj, null);
                     return (string)bresult;
 
                 }
@@ -151,7 +151,7 @@ namespace MediaController.Common
                     Type wmplss = asm.GetType("WMLSS.WindowsMediaLibrarySharingServicesClass");
                     object obj = asm.CreateInstance(wmplss.FullName);
                     wmplss.InvokeMember(
-                        "userHomeMediaSharingLibraryName", BindingFlags.SetProperty | BindingFlags.Public, null, obj, new object[] { name });
+                        "userHomeMediaSharingLibraryName", BindingFlags.SetProperty | BindingFlags.Public | BindingFlags.Instance, null, obj, new object[] { name });
                 }
             }
             catch (Exception ex)

@@ -86,7 +86,7 @@ namespace MediaController.Common
                 {
                     // The failed finder is released and cleared, so the next call builds a fresh
                     // one with its header and address family set again.
-                    Marshal.ReleaseComObject(m_serverFinder);
+                    if (Marshal.IsComObject(m_serverFinder)) Marshal.ReleaseComObject(m_serverFinder);
                     m_serverFinder = null;
                 }
             }
@@ -117,7 +117,7 @@ namespace MediaController.Common
                 // and search for media on both Servers.
                 if (m_serverFinder != null)
                 {
-                    Marshal.ReleaseComObject(m_serverFinder);
+                    if (Marshal.IsComObject(m_serverFinder)) Marshal.ReleaseComObject(m_serverFinder);
                     m_serverFinder = null;
                 }
                 // Callers must handle null, which is how any SystemException during the search is
@@ -149,7 +149,7 @@ namespace MediaController.Common
                 // and search for media on both Servers.
                 if (m_serverFinder != null)
                 {
-                    Marshal.ReleaseComObject(m_serverFinder);
+                    if (Marshal.IsComObject(m_serverFinder)) Marshal.ReleaseComObject(m_serverFinder);
                     m_serverFinder = null;
                 }
                 return null;
@@ -186,7 +186,7 @@ namespace MediaController.Common
                 if (m_serverFinder != null)
                 {
                     // The finalizer path skips the cancel but still releases the COM object.
-                    Marshal.ReleaseComObject(m_serverFinder);
+                    if (Marshal.IsComObject(m_serverFinder)) Marshal.ReleaseComObject(m_serverFinder);
                 }
 
                 m_serverFinder = null;

@@ -30,7 +30,7 @@ namespace MediaController.MediaRenderer
     {
       if (!disposed)
       {
-        if (InternalDevice != null)
+        if (InternalDevice != null && Marshal.IsComObject(InternalDevice))
           Marshal.ReleaseComObject(InternalDevice);
         InternalDevice = null;
         disposed = true;

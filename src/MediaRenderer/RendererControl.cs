@@ -720,11 +720,11 @@ namespace MediaController.MediaRenderer
             catch (SystemException e)
             {
                 Logger.Log(LogLevel.CRITICAL, "Init error: ", e);
-                if (transport != null)
+                if (transport != null && Marshal.IsComObject(transport.Transport))
                     Marshal.ReleaseComObject(transport.Transport);
-                if (rendererClass != null)
+                if (rendererClass != null && Marshal.IsComObject(rendererClass))
                     Marshal.ReleaseComObject(rendererClass);
-                if (connectionManager != null)
+                if (connectionManager != null && Marshal.IsComObject(connectionManager))
                     Marshal.ReleaseComObject(connectionManager);
                 
                 transport = null;
@@ -844,11 +844,11 @@ namespace MediaController.MediaRenderer
         {
             if (!this.disposed)
             {
-                if (transport != null)
+                if (transport != null && Marshal.IsComObject(transport.Transport))
                     Marshal.ReleaseComObject(transport.Transport);
-                if (rendererClass != null)
+                if (rendererClass != null && Marshal.IsComObject(rendererClass))
                     Marshal.ReleaseComObject(rendererClass);
-                if (connectionManager != null)
+                if (connectionManager != null && Marshal.IsComObject(connectionManager))
                     Marshal.ReleaseComObject(connectionManager);
                 
                 transport = null;

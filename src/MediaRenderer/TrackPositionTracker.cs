@@ -102,15 +102,15 @@ namespace MediaController.MediaRenderer
 			}
 			catch (SystemException)
 			{
-				if (this.transport != null)
+				if (this.transport != null && Marshal.IsComObject(this.transport.Transport))
 				{
 					Marshal.ReleaseComObject(this.transport.Transport);
 				}
-				if (this.rendererClass != null)
+				if (this.rendererClass != null && Marshal.IsComObject(this.rendererClass))
 				{
 					Marshal.ReleaseComObject(this.rendererClass);
 				}
-				if (this.connectionManager != null)
+				if (this.connectionManager != null && Marshal.IsComObject(this.connectionManager))
 				{
 					Marshal.ReleaseComObject(this.connectionManager);
 				}
@@ -290,15 +290,15 @@ namespace MediaController.MediaRenderer
 		{
 			if (!this.disposed)
 			{
-				if (this.transport != null)
+				if (this.transport != null && Marshal.IsComObject(this.transport.Transport))
 				{
 					Marshal.ReleaseComObject(this.transport.Transport);
 				}
-				if (this.rendererClass != null)
+				if (this.rendererClass != null && Marshal.IsComObject(this.rendererClass))
 				{
 					Marshal.ReleaseComObject(this.rendererClass);
 				}
-				if (this.connectionManager != null)
+				if (this.connectionManager != null && Marshal.IsComObject(this.connectionManager))
 				{
 					Marshal.ReleaseComObject(this.connectionManager);
 				}

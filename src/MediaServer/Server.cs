@@ -93,7 +93,7 @@ namespace MediaController.MediaServer {
         /// </summary>
         public void Dispose(bool disposing) {
             if (!this.disposed) {
-                if (this.InternalDevice != null)
+                if (this.InternalDevice != null && Marshal.IsComObject(this.InternalDevice))
                     Marshal.ReleaseComObject(this.InternalDevice);
 
                 this.InternalDevice = null;
@@ -167,7 +167,7 @@ namespace MediaController.MediaServer {
                     }
 
                     // Each page's COM collection is released before the next Browse.
-                    Marshal.ReleaseComObject(objects);
+                    if (Marshal.IsComObject(objects)) Marshal.ReleaseComObject(objects);
                 }
 
                 containers.Sort(this.SortContainerByName);
