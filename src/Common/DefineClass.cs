@@ -57,7 +57,8 @@ namespace MediaController.Common
             "appmode_grow_down.wav",
             "app_remover.wav",
             "move_to_right_space.wav",
-            "move_to_left_space.wav"
+            "move_to_left_space.wav",
+            "program_on.wav"
         };
 
         /// <summary>
