@@ -1,4 +1,3 @@
-using System.IO;
 using MediaController.Common;
 using Xunit;
 
@@ -6,16 +5,15 @@ namespace MediaController.Tests
 {
     public class SoundEffectTests
     {
-        [Theory]
-        [InlineData(SOUND_EFFECT.PROGRAM_ON, "program_on.wav")]
-        [InlineData(SOUND_EFFECT.APPMODE_GROW_UP, "appmode_grow_up.wav")]
-        [InlineData(SOUND_EFFECT.APPMODE_GROW_DOWN, "appmode_grow_down.wav")]
-        [InlineData(SOUND_EFFECT.MOVE_TO_LEFT_SPACE, "move_to_left_space.wav")]
-        public void SoundEffectMapsToItsOwnFile(SOUND_EFFECT sound, string fileName)
+        // SOUND_EFFECT indexes DefineClass.SOUND_FILE_NAME, so each sound the code plays must sit
+        // at the position of its own file.
+        [Fact]
+        public void EachSoundEffectTheCodePlaysMapsToItsOwnFile()
         {
-            string path = DefineClass.GetSoundPath(sound);
-
-            Assert.EndsWith(@"\sound\" + fileName, path);
+            Assert.EndsWith(@"\sound\program_on.wav", DefineClass.GetSoundPath(SOUND_EFFECT.PROGRAM_ON));
+            Assert.EndsWith(@"\sound\appmode_grow_up.wav", DefineClass.GetSoundPath(SOUND_EFFECT.APPMODE_GROW_UP));
+            Assert.EndsWith(@"\sound\appmode_grow_down.wav", DefineClass.GetSoundPath(SOUND_EFFECT.APPMODE_GROW_DOWN));
+            Assert.EndsWith(@"\sound\move_to_left_space.wav", DefineClass.GetSoundPath(SOUND_EFFECT.MOVE_TO_LEFT_SPACE));
         }
     }
 }
