@@ -42,6 +42,8 @@ namespace MediaController
         {
             //Windows Messages
             public const uint WM_COPYDATA = 0x004A;
+            public const uint WM_SYSCOMMAND = 0x0112;
+            public const int SC_MONITORPOWER = 0xF170;
 
             [StructLayout(LayoutKind.Sequential)]
             public struct COPYDATASTRUCT
@@ -62,6 +64,9 @@ namespace MediaController
                 SMTO_ABORTIFHUNG = 0x2,
                 SMTO_NOTIMEOUTIFNOTHUNG = 0x8
             }
+
+            [DllImport("user32.dll")]
+            public static extern IntPtr SendMessage(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam);
 
             [DllImport("user32.dll")]
             public static extern IntPtr SendMessageTimeout(IntPtr hWnd, uint Msg,
@@ -110,9 +115,14 @@ namespace MediaController
             Application.Current.DispatcherUnhandledException += new DispatcherUnhandledExceptionEventHandler(Current_DispatcherUnhandledException);
             LoadLocalizationResource();
 
+            // MainViewModel reads its texts from this dictionary, so it is set before any view model.
+            ResourceDictionaryUtil.Resources = new ResourceDictionary() { Source = new Uri("/EasyContentShare;component/Resources/ViewModelStrings.xaml", UriKind.Relative) };
+
             PeakMain mainWindow = new PeakMain();
             mainWindow.Show();
             peakMainViewModel = new PeakMainViewModel();
+            // Setting the DataContext makes PeakMain build its views; the view models exist by now.
+            mainWindow.DataContext = peakMainViewModel;
         }
 
         private void OnExit(object sender, ExitEventArgs e)

@@ -5,6 +5,7 @@ using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Markup;
 using MediaController.ViewModels;
@@ -179,6 +180,8 @@ namespace MediaController.Views
 
         private void ui_btnDisplaySleep_Click(object sender, RoutedEventArgs e)
         {
+            // Turns the display off (lParam 2 of SC_MONITORPOWER); the next input turns it on again.
+            App.Win32.SendMessage(new WindowInteropHelper(this).Handle, App.Win32.WM_SYSCOMMAND, (IntPtr)App.Win32.SC_MONITORPOWER, (IntPtr)2);
         }
         private void ui_btnCloseWindow_Click(object sender, RoutedEventArgs e)
         {
