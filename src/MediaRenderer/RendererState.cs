@@ -1313,12 +1313,13 @@ namespace MediaController.MediaRenderer
 
         public void MovePlayListItem(int indexFrom, int indexTo)
         {
+            PlayListItemViewModel currentTrack = CurrentTrack;
 
             _playList.MoveItem(indexFrom, indexTo);
 
-            // The index follows only when the moved item is the current one.
-            if (CurrentIndex == indexFrom)
-                CurrentIndex = indexTo;
+            // The index follows the current item, whether it moved itself or another item moved
+            // across it. Like RemoveItem, this writes the field, as the current item is unchanged.
+            currentIndex = _playList.IndexOf(currentTrack);
 
             updateUIEvent(RendererUIChangedPoint.PlayListOrder);
         }

@@ -199,6 +199,9 @@ namespace MediaController.ViewModels
 		public void StartFindRenderer()
 		{
             (Application.Current.MainWindow as PeakMain).osdMain.ShowOSD("Looking for Renderers", 5);
+			// The local player is listed once, first; RefreshDevices keeps it and calls this again.
+			if (Renderers.FirstOrDefault(r => r.RenderType == RENDERERTYPE.LOCAL) == null)
+				Renderers.Add(new RendererViewModel());
 			// Pinned devices are listed before the search starts. A found device with the same UDN
 			// then reuses its entry.
 			LoadPinnedRenderers();

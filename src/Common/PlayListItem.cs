@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using MediaController.Utils;
+using UPNPAVTOOLKITlib;
+
+namespace MediaController.Common
+{
+    /// <summary>
+    /// A library item placed in a renderer's playlist, with its place in the list, its playback
+    /// position and whether its server is there to serve it.
+    /// </summary>
+    public class PlayListItem
+    {
+        private readonly PlayListItemPosition currentPosition;
+
+        /// <summary>
+        /// The position starts at the item's duration as the library knows it, so the playlist can
+        /// show it before the track plays.
+        /// </summary>
+        public PlayListItem(LibraryContainer lc, int listIndex)
+        {
+            LibraryContainer = lc;
+            ListIndex = listIndex;
+            currentPosition = new PlayListItemPosition(Helper.GetTimeSpan(lc.Duration), TimeSpan.Zero);
+        }
+
+        public LibraryContainer LibraryContainer { get; private set; }
+
+        public int ListIndex { get; private set; }
+
+        /// <summary>
+        /// Set from the server's presence; Renderer refuses to play, pause or stop an item whose
+        /// server is gone.
+        /// </summary>
+        public bool ServerAvailable { get; set; }
+
+        public PlayListItemPosition CurrentPosition
+        {
+            get { return currentPosition; }
+        }
+
+        /// <summary>
+        /// Every res entry of the item, in the server's order, as a new list on each call, since
+        /// callers remove entries from it. An item that carries no UPnP object (read back from the
+        /// play history or the library cache) is asked of its server again.
+        /// </summary>
+        public List<Resolution> AllSupportedResolutions()
+        {
+            IUPnPObject obj = LibraryContainer.InternalObject;
+            if (obj == null)
+            {
+                string didl = "";
+                uint numberReturned = 0, totalMatches = 0, updateId = 0;
+                LibraryContainer.Server.GetContentDirectory().Browse(LibraryContainer.Id, "BrowseMetadata", "*", 0, 1, "",
+                    ref didl, ref numberReturned, ref totalMatches, ref updateId);
+                UPnPObjectCollectionClass objects = new UPnPObjectCollectionClass();
+                objects.Init(Helper.SanitizeDIDLLiteString(didl));
+                foreach (IUPnPObject each in objects)
+                {
+                    obj = each;
+                    break;
+                }
+            }
+
+            List<Resolution> resolutions = new List<Resolution>();
+            for (int i = 0; obj != null && obj.GetPropertyString("res", i) != null; i++)
+            {
+                // A DLNA resolution attribute gives width by height, e.g. "640x480".
+                System.Windows.Size size = System.Windows.Size.Empty;
+                string[] dimensions = (obj.GetPropertyString("res@resolution", i) ?? "").Split('x');
+                double width, height;
+                if (dimensions.Length == 2 && double.TryParse(dimensions[0], out width) && double.TryParse(dimensions[1], out height))
+                {
+                    size = new System.Windows.Size(width, height);
+                }
+
+                resolutions.Add(new Resolution(obj.GetPropertyString("res@protocolInfo", i),
+                    new Uri(obj.GetPropertyString("res", i).Trim()),
+                    obj.GetPropertyTimeSpan("res@duration", i),
+                    size));
+            }
+            return resolutions;
+        }
+    }
+}
