@@ -155,7 +155,7 @@ namespace MediaController.Common
         {
             lock (threadList)
             {
-                ThreadInfo findItem = threadList.FirstOrDefault(ts => ts.MyServer.Equals(server));
+                ThreadInfo findItem = threadList.FirstOrDefault(ts => ts.MyServer.UniqueDeviceName.Equals(server.UniqueDeviceName));
                 if (findItem != null && findItem.MyThread.IsAlive == true)
                     return true;
                 return false;
@@ -308,7 +308,7 @@ namespace MediaController.Common
         {
             lock (threadList)
             {
-                ThreadInfo inSet = threadList.FirstOrDefault(t => t.MyServer.Equals(server));
+                ThreadInfo inSet = threadList.FirstOrDefault(t => t.MyServer.UniqueDeviceName.Equals(server.UniqueDeviceName));
                 if (inSet != null)
                 {
                     // The entry is removed from the list before it is stopped, so the completion

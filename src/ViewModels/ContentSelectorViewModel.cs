@@ -1047,6 +1047,7 @@ namespace MediaController.ViewModels
 
         private void ClearSearchText()
         {
+            lastSearchString = null;
             if (!String.IsNullOrEmpty(SearchText))
             {
                 SearchText = String.Empty;

@@ -155,7 +155,7 @@ namespace MediaController.ViewModels
                 // Only the group named after the item is updated. Its header checkbox is checked
                 // when every item in the group is checked, so a group with no items counts as all
                 // checked.
-                if ((collection.Groups[groupIndex] as CollectionViewGroup).Name == (object)groupName)
+                if (Equals((collection.Groups[groupIndex] as CollectionViewGroup).Name, groupName))
                 {
                     bool bFindUncheckedItem = false;
                     for (int fileIndex = 0;
@@ -591,6 +591,7 @@ namespace MediaController.ViewModels
                 else
                     MainViewModel.ContentSelectorViewModel.TotCheckedItemCount -= 1;
                 OnPropertyChanged("IsItemChecked");
+                SetSelectAllCheckboxStatus(this);
             }
         }
 
