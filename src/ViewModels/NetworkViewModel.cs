@@ -1,6 +1,7 @@
 using MediaController.Utils;
 using MediaController.ViewUtils;
 using System;
+using System.Diagnostics;
 using System.Windows.Input;
 using System.Net;
 using System.Net.Sockets;
@@ -196,8 +197,12 @@ namespace MediaController.ViewModels
             return null;
         }
 
+        /// <summary>
+        /// Opens the system's network settings (the Network and Sharing Center).
+        /// </summary>
         private void OnSetting()
         {
+            Process.Start("control.exe", "/name Microsoft.NetworkAndSharingCenter");
         }
     }
 }

@@ -46,6 +46,7 @@ namespace NETWORKLIST
 
     public enum NLM_NETWORK_CATEGORY
     {
+        NLM_NETWORK_CATEGORY_PUBLIC = 0,
         NLM_NETWORK_CATEGORY_PRIVATE = 1
     }
 

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
@@ -23,6 +24,45 @@ namespace MediaController.Views.Setting
             SettingPage_Summary.ui_btnGoToLocalServerPage.Click += new RoutedEventHandler(ui_btnGoToLocalServerPage_Click);
 
             SettingPage_Summary.ui_btnGoToNetworkPage.Click += new RoutedEventHandler(ui_btnGoToNetworkPage_Click);
+
+            DataContextChanged += new DependencyPropertyChangedEventHandler(SettingMain_DataContextChanged);
+        }
+
+        /// <summary>
+        /// The page shown and the checked side button follow PeakSettingsViewModel.CurrentTab, also
+        /// when something other than this view changes it.
+        /// </summary>
+        void SettingMain_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            PeakSettingsViewModel vm = e.NewValue as PeakSettingsViewModel;
+            if (vm != null)
+            {
+                vm.PropertyChanged += new PropertyChangedEventHandler(vm_PropertyChanged);
+                ShowTab(vm.CurrentTab);
+            }
+        }
+
+        void vm_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "CurrentTab")
+            {
+                ShowTab((sender as PeakSettingsViewModel).CurrentTab);
+            }
+        }
+
+        /// <summary>
+        /// The pages sit in one cell, so only the page of the tab is left visible. Both arrays are
+        /// in SettingTab order, whose values are these indexes.
+        /// </summary>
+        private void ShowTab(SettingTab tab)
+        {
+            UIElement[] pages = { SettingPage_Summary, SettingPage_Players, SettingPage_LocalServer, SettingPage_Servers, SettingPage_Network };
+            RadioButton[] buttons = { ui_rdbSummary, ui_rdbPlayer, ui_rdbLocalServer, ui_rdbRemoteServer, ui_rdbNetwork };
+            for (int i = 0; i < pages.Length; i++)
+            {
+                pages[i].Visibility = (i == (int)tab) ? Visibility.Visible : Visibility.Collapsed;
+                buttons[i].IsChecked = (i == (int)tab);
+            }
         }
 
         private void ui_btnGoToNetworkPage_Click(object sender, RoutedEventArgs e)
