@@ -22,10 +22,10 @@ namespace MediaController.ViewUtils
                 return "00:00:00";
             }
 
-            // Composite formatting does not apply custom TimeSpan formats, so the output is the
-            // standard form (for example "00:03:25.1230000"); FormatResult then drops the
-            // fraction.
-            return FormatResult(string.Format("{0:mm:ss}", result));
+            // The standard form (for example "00:03:25.1230000"); FormatResult then drops the
+            // fraction. (Since .NET 4 a custom format such as "mm:ss" with an unescaped colon
+            // throws FormatException.)
+            return FormatResult(result.ToString());
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
