@@ -41,13 +41,13 @@ namespace MediaController.Common
 
         /// <summary>
         /// Every res entry of the item, in the server's order, as a new list on each call, since
-        /// callers remove entries from it. An item that carries no UPnP object (read back from the
-        /// play history or the library cache) is asked of its server again.
+        /// callers remove entries from it. An entry read back from the play history keeps no res
+        /// entries, so its server is asked for them again.
         /// </summary>
         public List<Resolution> AllSupportedResolutions()
         {
-            IUPnPObject obj = LibraryContainer.InternalObject;
-            if (obj == null)
+            List<ResourceInfo> resources = LibraryContainer.Resources;
+            if (resources.Count == 0)
             {
                 string didl = "";
                 uint numberReturned = 0, totalMatches = 0, updateId = 0;
@@ -55,29 +55,26 @@ namespace MediaController.Common
                     ref didl, ref numberReturned, ref totalMatches, ref updateId);
                 UPnPObjectCollectionClass objects = new UPnPObjectCollectionClass();
                 objects.Init(Helper.SanitizeDIDLLiteString(didl));
-                foreach (IUPnPObject each in objects)
+                foreach (IUPnPObject obj in objects)
                 {
-                    obj = each;
+                    resources = new LibraryContainer(LibraryContainer.Server, obj).Resources;
                     break;
                 }
             }
 
             List<Resolution> resolutions = new List<Resolution>();
-            for (int i = 0; obj != null && obj.GetPropertyString("res", i) != null; i++)
+            foreach (ResourceInfo res in resources)
             {
                 // A DLNA resolution attribute gives width by height, e.g. "640x480".
                 System.Windows.Size size = System.Windows.Size.Empty;
-                string[] dimensions = (obj.GetPropertyString("res@resolution", i) ?? "").Split('x');
+                string[] dimensions = (res.Resolution ?? "").Split('x');
                 double width, height;
                 if (dimensions.Length == 2 && double.TryParse(dimensions[0], out width) && double.TryParse(dimensions[1], out height))
                 {
                     size = new System.Windows.Size(width, height);
                 }
 
-                resolutions.Add(new Resolution(obj.GetPropertyString("res@protocolInfo", i),
-                    new Uri(obj.GetPropertyString("res", i).Trim()),
-                    obj.GetPropertyTimeSpan("res@duration", i),
-                    size));
+                resolutions.Add(new Resolution(res.ProtocolInfo, new Uri(res.Url.Trim()), Helper.GetTimeSpan(res.Duration), size));
             }
             return resolutions;
         }

@@ -95,7 +95,7 @@ namespace MediaController.ViewModels
 
         _showFolders = true;
 
-        this.libraryManager = new LibraryAggregation();
+        this.libraryManager = LibraryAggregation.Instance;
         this.libraryManager.ExpirationDays = 30;
         this.libraryManager.ItemAdded += new EventHandler<LibraryAggregatoinEventArgs>(collection_ItemChanged);
         this.libraryManager.ItemRemoved += new EventHandler<LibraryAggregatoinEventArgs>(collection_ItemChanged);

@@ -87,9 +87,9 @@ namespace MediaController.Tests
             Assert.Equal(StandardError.FormatNotSupported, e.Error);
         }
 
-        // Items read back from the play history or the library cache carry no UPnP object.
+        // An entry read back from the play history keeps only its server and id.
         [Fact]
-        public void ItemWithoutItsUPnPObjectReadsItsEntriesFromItsServer()
+        public void PlayHistoryEntryReadsItsEntriesFromItsServer()
         {
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(folder);
@@ -98,8 +98,9 @@ namespace MediaController.Tests
             Environment.SetEnvironmentVariable("MEDIACONTROLLER_MEDIA_FOLDER", folder);
             try
             {
-                LibraryContainer song = Item(Didl("0/song.mp3", "object.item.audioItem.musicTrack", Res("http-get:*:audio/mpeg:*", "http://127.0.0.1:9/old.mp3")));
-                song.InternalObject = null;
+                ServerManager manager = new ServerManager();
+                manager.ReportServerAdd(server);
+                LibraryContainer song = new LibraryContainer(manager) { UniqueDeviceName = server.UniqueDeviceName, Id = "0/song.mp3" };
 
                 Resolution resolution = Assert.Single(new PlayListItem(song, 0).AllSupportedResolutions());
 
