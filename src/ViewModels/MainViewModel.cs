@@ -96,7 +96,6 @@ namespace MediaController.ViewModels
         _showFolders = true;
 
         this.libraryManager = LibraryAggregation.Instance;
-        this.libraryManager.ExpirationDays = 30;
         this.libraryManager.ItemAdded += new EventHandler<LibraryAggregatoinEventArgs>(collection_ItemChanged);
         this.libraryManager.ItemRemoved += new EventHandler<LibraryAggregatoinEventArgs>(collection_ItemChanged);
         SharingEnabled = SharingService.GetSharing();
@@ -948,8 +947,9 @@ namespace MediaController.ViewModels
 
       #region IServerManagerCallback Implementation 
        /// <summary>
-       /// Servers are deduplicated by UniqueDeviceName. Only new ones are wrapped and added to the
-       /// library aggregation. The list is re-sorted by name on every call.
+       /// Servers are deduplicated by UniqueDeviceName. Only new ones are wrapped; the content
+       /// selector, not this list, hands servers to the library aggregation. The list is re-sorted
+       /// by name on every call.
        /// </summary>
        public void ServerAdded( MediaServer.Server server)
        {
@@ -958,7 +958,6 @@ namespace MediaController.ViewModels
                if(this.Servers.Where(s => s.UniqueDeviceName.Equals(server.UniqueDeviceName)).Count() ==0)
                {
                    this.Servers.Add(new ServerViewModel(server));
-                   this.libraryManager.AddServer(server);
 
                    // The root "All" breadcrumb is pushed only once, when the first server is added
                    // to an empty stack.
@@ -1206,7 +1205,6 @@ namespace MediaController.ViewModels
                     _sharingTimeout.Dispose();
                     _sharingTimeout = null;
                 }
-                this.libraryManager.ClearAll();
             }
         }
 
@@ -1228,8 +1226,7 @@ namespace MediaController.ViewModels
 
       #region Destructors & Constructors 
       /// <summary>
-      /// The finalizer passes false, so timers and the library are left alone and only the disposed
-      /// flag is set.
+      /// The finalizer passes false, so timers are left alone and only the disposed flag is set.
       /// </summary>
       ~MainViewModel() { Dispose(false); }
       #endregion Destructors & Constructors 
