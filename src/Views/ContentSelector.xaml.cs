@@ -988,9 +988,10 @@ namespace MediaController.Views
 
         private void HandleDoubleClick(object sender, RoutedEventArgs e)
         {
-            // A double-clicked TextBlock is taken to sit inside a UC_FlowTextBlock whose
-            // DataContext is the item. An Image is taken to carry the item directly.
-            if (e.OriginalSource is TextBlock)
+            // A double-clicked TextBlock of a UC_FlowTextBlock reaches the item through that
+            // control's DataContext; other TextBlocks (column and group headers, button captions)
+            // are left alone. An Image is taken to carry the item directly.
+            if (e.OriginalSource is TextBlock && (e.OriginalSource as TextBlock).DataContext is UC_FlowTextBlock)
                 (((e.OriginalSource as TextBlock).DataContext as UC_FlowTextBlock).DataContext as LibraryContainerViewModel).QuickAddToPlayList.Execute(null);
             else if (e.OriginalSource is Image)
                 (((e.OriginalSource as Image).DataContext) as LibraryContainerViewModel).QuickAddToPlayList.Execute(null);
