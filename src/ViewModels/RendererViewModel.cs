@@ -39,6 +39,7 @@ namespace MediaController.ViewModels
         private ICommand _removeItemCommand;
         private ICommand _clearPlayListCommand;
         private ICommand _playSelectedCommand;
+        private ICommand _nextTimeoutCommand;
 
         public RendererViewModel(Renderer renderer)
             : this(renderer.UniqueDeviceName, renderer.Name, renderer)
@@ -78,6 +79,10 @@ namespace MediaController.ViewModels
             LoadUserConfig();
             _control = new RendererControlViewModel(this);
             _control.UpdateUIEvent += control_UpdateUIEvent;
+            // A pinned placeholder is not Init'ed until its renderer is found; Init with no
+            // renderer builds the slideshow timeouts that adding a picture to it needs.
+            if (renderer == null)
+                _control.rendererState.Init(renderer);
         }
 
         #region Properties
@@ -211,6 +216,15 @@ namespace MediaController.ViewModels
             set { _control.Mute = value; }
         }
 
+        /// <summary>
+        /// Seconds per picture of the slideshow; its text ("None" for 0) is shown on the photo
+        /// controller.
+        /// </summary>
+        public RendererState.TimeoutItem CurrentTimeout
+        {
+            get { return _control.rendererState.currentTimeout; }
+        }
+
         #endregion
 
         #region Commands
@@ -284,6 +298,14 @@ namespace MediaController.ViewModels
         public ICommand PlaySelectedCommand
         {
             get { return _playSelectedCommand ?? (_playSelectedCommand = new DelegateCommand<object>(_control.Jump)); }
+        }
+
+        /// <summary>
+        /// Steps the slideshow's seconds per picture: 2, 4, 8, none, then 2 again.
+        /// </summary>
+        public ICommand NextTimeoutCommand
+        {
+            get { return _nextTimeoutCommand ?? (_nextTimeoutCommand = new DelegateCommand(_control.rendererState.OnNextTimeoutCommand)); }
         }
 
         #endregion
@@ -412,6 +434,9 @@ namespace MediaController.ViewModels
                 case RendererUIChangedPoint.Volume:
                     OnPropertyChanged("Volume");
                     OnPropertyChanged("Mute");
+                    break;
+                case RendererUIChangedPoint.Property:
+                    OnPropertyChanged("CurrentTimeout");
                     break;
             }
         }
