@@ -13,12 +13,7 @@ using Xunit;
 namespace MediaController.Tests
 {
     // Points the media-server stand-in at a temporary folder, so these tests run alone.
-    [CollectionDefinition("Media folder", DisableParallelization = true)]
-    public class MediaFolderCollection
-    {
-    }
-
-    [Collection("Media folder")]
+    [Collection("Stand-in network")]
     public class LibraryTests : IDisposable
     {
         // The filter of the aggregation's walk (LibraryAggregation.UpdateCollectionItems).
