@@ -126,7 +126,7 @@ namespace MediaController.Common
             set
             {
                 excludingClassString = value;
-                excludingClasses = excludingClassString.Split(';');
+                excludingClasses = excludingClassString.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             }
         }
 
@@ -276,10 +276,18 @@ namespace MediaController.Common
             ThreadInfo newSet = new ThreadInfo();
             newSet.MyServer = server;
             // The lambda captures newSet directly, so the thread start argument is unused and
-            // ThreadProc always receives this ThreadInfo.
+            // ThreadProc always receives this ThreadInfo. A walk that StopThread aborts still
+            // raises its completion, so the next queued server is started.
             ParameterizedThreadStart threadProc = delegate(object obj)
             {
-                ThreadProc(newSet);
+                try
+                {
+                    ThreadProc(newSet);
+                }
+                catch (ThreadAbortException)
+                {
+                    newSet.RaiseCompletedEvent();
+                }
             };
             newSet.MyThread = new Thread(threadProc);
             newSet.CancelEvent = new ManualResetEvent(false);
@@ -312,7 +320,7 @@ namespace MediaController.Common
                 if (inSet != null)
                 {
                     // The entry is removed from the list before it is stopped, so the completion
-                    // handler cannot find it and will not dequeue the next server.
+                    // handler cannot find it; it still starts the next queued server.
                     threadList.Remove(inSet);
                     StopThread(inSet);
                     inSet.MyThread = null;
@@ -484,16 +492,20 @@ namespace MediaController.Common
                 }
             }
 
-            // The cache is written only when not cancelled. A stopped or aborted walk leaves the
-            // previous files untouched instead of replacing them with a partial list.
+            // The cache is written only after a browse that was not cancelled. A stopped or
+            // aborted walk leaves the previous files untouched instead of replacing them with a
+            // partial list, and a loaded cache keeps its file and so its age.
             if (set.CancelEvent.WaitOne(0) == false)
             {
-                string newFileName = GenerateCacheFileName(set.MyServer);
-                SaveToCacheFile(newFileName, collection);
-                // The new file is written first and then excluded from the wildcard delete, so the
-                // server keeps exactly one cache file. If the save fails, an empty or partial file
-                // can still remain as the only one.
-                DeleteCacheFiles(GenerateCacheFileNameForSearch(set.MyServer), newFileName);
+                if (isCacheExists == false)
+                {
+                    string newFileName = GenerateCacheFileName(set.MyServer);
+                    SaveToCacheFile(newFileName, collection);
+                    // The new file is written first and then excluded from the wildcard delete, so
+                    // the server keeps exactly one cache file. If the save fails, an empty or
+                    // partial file can still remain as the only one.
+                    DeleteCacheFiles(GenerateCacheFileNameForSearch(set.MyServer), newFileName);
+                }
 
                 logger.Log(LogLevel.INFO, "LibraryAggregation.ThreadProc ... completed [{0} Items:{1}]", set.MyServer.InternalDevice.FriendlyName, collection.Items.Count);
             }
@@ -526,6 +538,7 @@ namespace MediaController.Common
             if (singleThreadMode == true)
             {
                 ThreadInfo dequeueThread;
+                lock (threadList)
                 lock (threadQueue)
                 {
                     // Skips queued entries whose server is gone or no longer valid. If the queue
@@ -540,8 +553,9 @@ namespace MediaController.Common
                     while ((dequeueThread.MyServer == null) || (!dequeueThread.MyServer.IsValid()));
                     if (dequeueThread != null)
                     {
-                        // The queue lock is held while the next thread is added and started, so
-                        // IsProcessing never sees an empty list and an empty queue in between.
+                        // The list and queue locks are held while the next thread is added and
+                        // started, so IsProcessing never sees an empty list and an empty queue in
+                        // between.
                         threadList.Add(dequeueThread);
                         StartThread(dequeueThread);
                     }
@@ -640,9 +654,8 @@ namespace MediaController.Common
                 {
                     string Filter = "@id,@ParentID,@refID,dc:title,upnp:album,upnp:artist,upnp:genre,dc:date,upnp:class,res,res@duration,res@size,upnp:albumArtURI";
                     // Each call fetches up to RequestCount children starting at StartIndex. The
-                    // loop advances by NumberReturned until TotalMatches is reached. If a server
-                    // returns zero items while reporting more matches, the loop repeats the same
-                    // request.
+                    // loop advances by NumberReturned until TotalMatches is reached, and ends
+                    // early when a server returns zero items while reporting more matches.
                     conDir.Browse(targetID, "BrowseDirectChildren", Filter, StartIndex, RequestCount, "", ref Result, ref NumberReturned, ref TotalMatches, ref UpdateID);
                 }
                 catch (COMException err)
@@ -708,9 +721,8 @@ namespace MediaController.Common
                         foreach (string className in excludingClasses)
                         {
                             // A container whose class contains any excluded substring is not
-                            // descended into. An empty ExcludeClassString splits to one empty
-                            // string, which every class contains, so every container would then be
-                            // skipped.
+                            // descended into. Empty entries are dropped by the split, so an empty
+                            // ExcludeClassString excludes nothing.
                             if (o.Class.Contains(className))
                                 bExcluding = true;
                         }
@@ -729,7 +741,7 @@ namespace MediaController.Common
 
                 StartIndex += NumberReturned;
             }
-            while (StartIndex < TotalMatches);
+            while (NumberReturned > 0 && StartIndex < TotalMatches);
 
             // Only the result of the last container visited on the last page is returned. Items
             // and earlier containers do not affect it.

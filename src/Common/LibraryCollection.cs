@@ -208,20 +208,20 @@ namespace MediaController.Common
 			int i;
 			lock (Items)
 			{
-				// Walks backwards so RemoveAt does not shift items not yet checked; index 0 is
-				// never checked.
+				// Walks backwards so RemoveAt does not shift items not yet checked.
 				if (Items.Count <= 0)
 					return;
 
-				//역순으로, 0번 항목은 조회 안함 -> 0번 외 항목 체크
-				for (i = Items.Count - 1; i != 0; i--)
+				//역순으로, 0번 항목까지 모두 체크
+				for (i = Items.Count - 1; i >= 0; i--)
 				{
 					if (Items[i].Server != null && Items[i].Server.UniqueDeviceName == strServerUDN)
 					{
 						Items.RemoveAt(i);
-						// Each removal pulls the cursor back one step so it stays near the same
-						// region.
-						lastIndex--;
+						// A removal at or before the cursor pulls it back one step so it stays on
+						// the same item.
+						if (i <= lastIndex)
+							lastIndex--;
 					}
 				}
 			}
@@ -260,10 +260,15 @@ namespace MediaController.Common
 		{
 			lock (Items)
 			{
-				// The cursor moves back only when the item was really present, though the event is
-				// raised either way.
-				if (Items.Remove(item))
-					lastIndex--;
+				// The cursor moves back only when the item was really present at or before it,
+				// though the event is raised either way.
+				int index = Items.IndexOf(item);
+				if (index >= 0)
+				{
+					Items.RemoveAt(index);
+					if (index <= lastIndex)
+						lastIndex--;
+				}
 			}
 
 			if (ItemRemoved != null)

@@ -171,9 +171,10 @@ namespace MediaController.Common
                 if (disposing)
                 {
                     // get rid of managed resources
-                    if (m_serverFinder != null)
+                    if (m_serverFinder != null && m_lFind != 0)
                     {
-                        // Only the token from the most recent Find is cancelled.
+                        // Only the token from the most recent Find is cancelled; without a Find
+                        // there is none.
                         m_serverFinder.CancelAsyncFind(m_lFind);
                     }
                     // ProcessDeviceRemoved checks for null, so a removal already queued on the
@@ -284,11 +285,11 @@ namespace MediaController.Common
                     {
                         Application.Current.Dispatcher.BeginInvoke(new UPnPDeviceRemoved(this.DeviceRemoved), DispatcherPriority.Normal, new object[] { lFindData, bstrUDN });
                     }
-                } catch(System.InvalidOperationException)
+                } catch(System.InvalidOperationException e)
                 {
-                    // If an InvalidOperationException is thrown while handling the removal on the
-                    // UI thread, the removal is posted again for a later dispatcher pass.
-                    Application.Current.Dispatcher.BeginInvoke(new UPnPDeviceRemoved(this.DeviceRemoved), DispatcherPriority.Normal, new object[] { lFindData, bstrUDN });
+                    // A removal that fails on the UI thread is logged and dropped; posting it
+                    // again would only fail again on the same thread.
+                    logger.Log(LogLevel.CRITICAL, "Failed to process removed device.", e);
                 }
             }
             else

@@ -225,6 +225,7 @@ namespace MediaController.MediaServer {
                         if (ContainerValidator.FromServer(this.InternalDevice).IsValid(obj.Id))
                             containers.Add(new LibraryContainer(this, obj));
                     }
+                    if (Marshal.IsComObject(objects)) Marshal.ReleaseComObject(objects);
                 }
                 containers.Sort(this.SortContainerByName);
             } catch (System.SystemException ex) {
@@ -261,9 +262,12 @@ namespace MediaController.MediaServer {
                     objects.Init(Helper.SanitizeDIDLLiteString(lastResultDIDL));
                     foreach (IUPnPObject obj in objects) {
                         if (ContainerValidator.FromServer(this.InternalDevice).IsValid(obj.Id)) {
-                            return new LibraryContainer(this, obj);                          
+                            LibraryContainer first = new LibraryContainer(this, obj);
+                            if (Marshal.IsComObject(objects)) Marshal.ReleaseComObject(objects);
+                            return first;
                         }
                     }
+                    if (Marshal.IsComObject(objects)) Marshal.ReleaseComObject(objects);
 
                 } catch (SystemException ex) {
                     Logger.Log(LogLevel.CRITICAL, "GetContainerFirstItem", ex);
@@ -338,6 +342,7 @@ namespace MediaController.MediaServer {
                         if (ContainerValidator.FromServer(this.InternalDevice).IsValid(obj.Id))
                             containers.Add(new LibraryContainer(this, obj));
                     }
+                    if (Marshal.IsComObject(objects)) Marshal.ReleaseComObject(objects);
                 }
                 containers.Sort(this.SortContainerByName);
             } catch (System.SystemException ex) {

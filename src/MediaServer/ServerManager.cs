@@ -206,7 +206,10 @@ namespace MediaController.MediaServer
             if(server != null)
             {
                 // Dictionary.Add throws if the UDN is already present.
-                ServerMap.Add(server.UniqueDeviceName, server);
+                lock (ServerMap)
+                {
+                    ServerMap.Add(server.UniqueDeviceName, server);
+                }
                 Observers.ForEach(o => o.ServerAdded(server));
                 Logger.Log(LogLevel.INFO, "Server Added manullay {0}, {1}", server.UniqueDeviceName, server.Name);
             }

@@ -105,7 +105,8 @@ namespace MediaController.Utils
                 }
                 catch
                 {
-                    throw;
+                    // A locked file or a full disk loses this pass's text instead of ending the
+                    // program.
                 }
             }
         }

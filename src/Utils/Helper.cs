@@ -229,11 +229,14 @@ namespace MediaController.Utils
                     return child;
                 }
 
-                // Recursion only follows the first child with children, so later siblings are
-                // never searched once a branch is entered.
+                // A branch without a match leaves the search to the later siblings.
                 if ( VisualTreeHelper.GetChildrenCount( child ) > 0 )
                 {
-                    return Helper.FindChild( child, type );
+                    DependencyObject found = Helper.FindChild( child, type );
+                    if ( found != null )
+                    {
+                        return found;
+                    }
                 }
             }
 
@@ -325,16 +328,22 @@ namespace MediaController.Utils
                 UPNPLib.IUPnPDeviceDocumentAccess documentAccess = ( UPNPLib.IUPnPDeviceDocumentAccess )device;
                 Uri deviceXMLURL = new Uri( documentAccess.GetDocumentURL() );
                 System.IAsyncResult ar = TCP.BeginConnect( deviceXMLURL.Host, deviceXMLURL.Port, null, null );
-                // Any failure, including the timeout thrown here, makes the method return false.
+                // Any failure, including the timeout thrown here and a refused connection that
+                // EndConnect throws, makes the method return false.
                 if (!(ar.AsyncWaitHandle.WaitOne( 1000 ) && ar.IsCompleted))
                 {
                     throw new StandardErrorException( StandardError.Generic );
                 }
+                TCP.EndConnect( ar );
                 return true;
             }
             catch ( Exception )
             {
                 return false;
+            }
+            finally
+            {
+                TCP.Close( );
             }
         }
 

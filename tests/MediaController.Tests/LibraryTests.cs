@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.Serialization.Formatters.Binary;
 using MediaController.Common;
 using MediaController.MediaServer;
@@ -221,6 +223,103 @@ namespace MediaController.Tests
             aggregation.AddServer(next);
 
             Assert.False(aggregation.IsWaitingUpdate(next));
+        }
+        [Fact]
+        public void RemovingAServersEntriesKeepsTheOthersAndLaterAddsFollowTheLastHit()
+        {
+            Server other = new Server { UniqueDeviceName = "uuid:other" };
+            List<LibraryContainer> root = Browse("0");
+            LibraryContainer movies = root.Single(lc => lc.Title == "Movies");
+            LibraryContainer pic = root.Single(lc => lc.Title == "pic");
+            LibraryContainer song = root.Single(lc => lc.Title == "song");
+            LibraryContainer otherClip = new LibraryContainer(other, BrowseObjects(movies.Id).Single());
+
+            // The server's entry first in the list goes with the rest of its entries.
+            LibraryCollection library = new LibraryCollection();
+            library.AddItem(movies);
+            library.AddItem(otherClip);
+            library.ClearServerItems(server.UniqueDeviceName);
+            Assert.Equal(new[] { otherClip }, library.Items);
+
+            // A search puts the cursor on the other server's entry; clearing the entries behind
+            // it leaves the cursor there.
+            library = new LibraryCollection();
+            new[] { otherClip, movies, pic, song }.ToList().ForEach(library.AddItem);
+            Assert.Same(otherClip, library.FindItem(otherClip.Id));
+            library.ClearServerItems(server.UniqueDeviceName);
+            library.AddItem(pic);
+            Assert.Equal(new[] { otherClip, pic }, library.Items);
+
+            // So does removing entries one by one.
+            library = new LibraryCollection();
+            new[] { otherClip, pic, song }.ToList().ForEach(library.AddItem);
+            Assert.Same(otherClip, library.FindItem(otherClip.Id));
+            library.RemoveItem(pic);
+            library.RemoveItem(song);
+            library.AddItem(movies);
+            Assert.Equal(new[] { otherClip, movies }, library.Items);
+        }
+
+        // A device whose description is on a loopback port where nothing listens.
+        private sealed class RefusingDevice : IUPnPDevice, UPNPLib.IUPnPDeviceDocumentAccess
+        {
+            private readonly int port;
+
+            public RefusingDevice()
+            {
+                TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+                closed.Start();
+                port = ((IPEndPoint)closed.LocalEndpoint).Port;
+                closed.Stop();
+            }
+
+            public string UniqueDeviceName { get { return "uuid:refusing"; } }
+            public string FriendlyName { get { return "Refusing"; } }
+            public string ManufacturerName { get { return "Refusing"; } }
+            public string ModelName { get { return "Refusing"; } }
+            public string ModelNumber { get { return "1"; } }
+
+            public string GetDocumentURL()
+            {
+                return "http://127.0.0.1:" + port + "/description.xml";
+            }
+        }
+
+        private sealed class RemovedServers : IServerManagerCallback
+        {
+            public List<string> Names = new List<string>();
+
+            public void ServerAdded(Server server)
+            {
+            }
+
+            public void ServerRemoved(Server server)
+            {
+                Names.Add(server.UniqueDeviceName);
+            }
+
+            public void ServerSearchComplete()
+            {
+            }
+        }
+
+        [Fact]
+        public void AServerThatAnswersIsValidAndOneThatRefusesConnectionsIsReportedGone()
+        {
+            ServerManager manager = new ServerManager();
+            RemovedServers removed = new RemovedServers();
+            manager.Observers.Add(removed);
+            server.ServerManager = manager;
+            Server refusing = new Server(new RefusingDevice()) { UniqueDeviceName = "uuid:refusing", ServerManager = manager };
+            manager.ReportServerAdd(server);
+            manager.ReportServerAdd(refusing);
+
+            Assert.True(server.Validate());
+            Assert.False(refusing.Validate());
+
+            Assert.Equal(new[] { "uuid:refusing" }, removed.Names);
+            Assert.True(manager.Present(server.UniqueDeviceName));
+            Assert.False(manager.Present("uuid:refusing"));
         }
     }
 }

@@ -149,5 +149,15 @@ namespace MediaController.Tests
                 Assert.Equal(TimeSpan.Zero, stopped.Duration);
             }
         }
+
+        // A sink entry naming a DLNA profile takes only that profile.
+        [Fact]
+        public void SinkEntryWithAProfileAcceptsOnlyThatProfile()
+        {
+            Resolution chosen = new ResolutionSelector().GetBestResolution("http-get:*:video/x-ms-wmv:DLNA.ORG_PN=WMVHIGH_FULL,http-get:*:video/mp4:DLNA.ORG_PN=AVC_MP4_MP_SD_AAC_MULT5;DLNA.ORG_OP=01", Movie());
+
+            Assert.Equal("http://127.0.0.1:9/sd.mp4", chosen.Url.OriginalString);
+            Assert.Equal("http://127.0.0.1:9/hd.wmv", new ResolutionSelector().GetBestResolution("http-get:*:video/x-ms-wmv:DLNA.ORG_PN=WMVMED_BASE", Movie()).Url.OriginalString);
+        }
     }
 }
