@@ -224,6 +224,7 @@ namespace MediaController.Tests
 
             Assert.False(aggregation.IsWaitingUpdate(next));
         }
+
         [Fact]
         public void RemovingAServersEntriesKeepsTheOthersAndLaterAddsFollowTheLastHit()
         {
