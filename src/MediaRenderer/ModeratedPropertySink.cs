@@ -48,7 +48,7 @@ namespace MediaController.MediaRenderer
             _timer.Stop();
             // A value that went up and then came back to the published one within the quiet period
             // raises no event.
-            if (!_value.Equals(_newValue))
+            if (!Equals(_value, _newValue))
             {
                 _value = _newValue;
                 propertyChanged(this, new PropertyChangedEventArgs("Value"));
@@ -61,12 +61,13 @@ namespace MediaController.MediaRenderer
 
             // The same pending value does not restart the timer, so repeats do not delay
             // publication.
-            if (val.Equals(_newValue)) return;
+            if (Equals(val, _newValue)) return;
 
             if (fFirstValueChange)
             {
                 fFirstValueChange = false;
                 this._value = val;
+                this._newValue = val;
                 propertyChanged(this, new PropertyChangedEventArgs("Value"));
                 return;
             }

@@ -234,6 +234,7 @@ namespace MediaController.MediaRenderer
 
     public double GetVolume()
     {
+      if (Control == null) createControlError();
       if (IsValid())
       {
         return Control.GetVolume();

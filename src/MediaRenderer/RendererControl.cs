@@ -210,12 +210,13 @@ namespace MediaController.MediaRenderer
                 IUPnPDeviceDocumentAccess docAccess = (UPNPLib.IUPnPDeviceDocumentAccess)renderer.InternalDevice;
                 var url = new Uri(docAccess.GetDocumentURL());
                 IAsyncResult result = objTcpClient.BeginConnect(url.Host, url.Port, null, null);
-                WaitHandle wait = new AutoResetEvent(false);
 
                 if (!result.AsyncWaitHandle.WaitOne(1000) || !result.IsCompleted)
                 {
                     throw new StandardErrorException(StandardError.Play); // Device is offline. Tell user to start/fix media renderer device
                 }
+                // A refused or failed connection throws here.
+                objTcpClient.EndConnect(result);
             }
             catch (Exception)
             {
@@ -397,6 +398,10 @@ namespace MediaController.MediaRenderer
 
                 try
                 {
+                    // A connection prepared for another protocol, by ReattachEvents after a Stop or
+                    // for the previous item, is dropped so that one for this protocol is prepared.
+                    if (resToPlay.Protocol != lastProtocol)
+                        DetachEvents();
                     // Stored so ReattachEvents can prepare a replacement connection with the same
                     // protocol.
                     lastProtocol = resToPlay.Protocol;

@@ -47,11 +47,11 @@ namespace MediaController.MediaRenderer
         {
             string upnpDeviceType = "urn:schemas-upnp-org:device:MediaRenderer:1";
 
+            // The flag is set before Find, so a search that completes inside Find or on another
+            // thread clears it.
+            _isFinding = true;
             // find UPnP players
             this.rendererFinder.Find(upnpDeviceType, this.RendererAdded, this.RendererRemoved, this.RendererSearchComplete);
-            // The flag is set after Find returns, so a search that completes inside Find would
-            // leave it true.
-            _isFinding = true;
         }
 
         // Get a listing of media renderers available on the network
@@ -78,9 +78,8 @@ namespace MediaController.MediaRenderer
 
             lock (RendererMap)
             {
-                // The indexer throws KeyNotFoundException for an unknown or removed UDN instead of
-                // returning null.
-                r = RendererMap[udn];
+                // An unknown or removed UDN gives null.
+                RendererMap.TryGetValue(udn, out r);
             }
 
             return r;

@@ -762,11 +762,13 @@ namespace MediaController.MediaRenderer
             // One tracker lives for the whole worker and is disposed only on cancellation. The
             // worker is started only from Init(Renderer), so _renderer is set.
             TrackPositionTracker tracker = new TrackPositionTracker(_renderer);
+            // The worker is used through sender, since Dispose nulls the field at any time.
+            BackgroundWorker worker = (BackgroundWorker)sender;
             while (true)
             {
                 Thread.Sleep(POSITION_TIMEOUT);
 
-                if (trackUpdateWorker == null || trackUpdateWorker.CancellationPending)
+                if (trackUpdateWorker == null || worker.CancellationPending)
                 {
                     tracker.Dispose();
                     return;
@@ -783,7 +785,7 @@ namespace MediaController.MediaRenderer
                             TrackUpdateResult endResult = new TrackUpdateResult();
                             endResult.duration = endResult.position = TimeSpan.Zero;
                             endResult.bMediaEnded = true;
-                            trackUpdateWorker.ReportProgress(0, endResult);
+                            worker.ReportProgress(0, endResult);
                             // Cleared so the end is reported once per track.
                             bMediaEnding = false;
                         }
@@ -877,7 +879,7 @@ namespace MediaController.MediaRenderer
                     }
                     // Reported on every unpaused pass, even outside Play. In that case duration
                     // and position are zero and only the position is applied.
-                    trackUpdateWorker.ReportProgress(0, result);
+                    worker.ReportProgress(0, result);
                 }
             }
         }
@@ -958,9 +960,9 @@ namespace MediaController.MediaRenderer
                     // new objects and are not keys.
                     _dictTimeout = new Dictionary<TimeoutItem, string>();
 
-                    // The startup default is the 0 entry, which is "None". It is applied only if
-                    // nothing has set currentTimeout yet.
-                    int tempInt = 0;
+                    // The startup default is the saved setting's entry, "None" (0) until the user
+                    // picks another. It is applied only if nothing has set currentTimeout yet.
+                    int tempInt = UserSettings.Instance.SlideShowTimeout;
                     TimeoutItem tempTimeout = null;
                     foreach (var timeout in timeoutlist)
                     {
@@ -1131,9 +1133,10 @@ namespace MediaController.MediaRenderer
                 // Get reference to server manager for LibraryContainer creation in PlayHistory
                 IServerManager manager = ((Application.Current.MainWindow as Views.PeakMain).DataContext as PeakMainViewModel).ContentSelectorViewModel.ServerManager;
 
+                XmlTextReader xr = null;
                 try
                 {
-                    XmlTextReader xr = new XmlTextReader(historyFileName);
+                    xr = new XmlTextReader(historyFileName);
                     // A DTD in the file throws, which clears the list like any other parse error.
                     xr.DtdProcessing = DtdProcessing.Prohibit;
                     xr.XmlResolver = null;
@@ -1229,6 +1232,8 @@ namespace MediaController.MediaRenderer
                 catch (Exception)
                 {
                     _playList.Clear();
+                    if (xr != null)
+                        xr.Close();
                 }
             }
         }

@@ -20,9 +20,10 @@ namespace MediaController.MediaRenderer
 
 		private int connID = -1;
 
-		private AVConnectionManagerClass connectionManager = new AVConnectionManagerClass();
+		// Created by Init.
+		private AVConnectionManagerClass connectionManager;
 
-		private RenderingControlClass rendererClass = new RenderingControlClass();
+		private RenderingControlClass rendererClass;
 
 		private bool disposed;
 
@@ -290,6 +291,8 @@ namespace MediaController.MediaRenderer
 		{
 			if (!this.disposed)
 			{
+				// The renderer drops its subscriptions to this tracker before the objects go.
+				this.DetachEvents();
 				if (this.transport != null && Marshal.IsComObject(this.transport.Transport))
 				{
 					Marshal.ReleaseComObject(this.transport.Transport);

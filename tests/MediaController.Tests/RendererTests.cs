@@ -149,5 +149,11 @@ namespace MediaController.Tests
                 Assert.Equal(TimeSpan.Zero, stopped.Duration);
             }
         }
+
+        [Fact]
+        public void ManagerGivesNoRendererForAnUnknownUdn()
+        {
+            Assert.Null(new RendererManager().GetRendererByName("uuid:00000000-0000-0000-0000-000000000000"));
+        }
     }
 }
