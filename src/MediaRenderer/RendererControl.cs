@@ -210,6 +210,7 @@ namespace MediaController.MediaRenderer
                 IUPnPDeviceDocumentAccess docAccess = (UPNPLib.IUPnPDeviceDocumentAccess)renderer.InternalDevice;
                 var url = new Uri(docAccess.GetDocumentURL());
                 IAsyncResult result = objTcpClient.BeginConnect(url.Host, url.Port, null, null);
+                WaitHandle wait = new AutoResetEvent(false);
 
                 if (!result.AsyncWaitHandle.WaitOne(1000) || !result.IsCompleted)
                 {

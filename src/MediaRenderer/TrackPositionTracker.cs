@@ -20,10 +20,9 @@ namespace MediaController.MediaRenderer
 
 		private int connID = -1;
 
-		// Created by Init.
-		private AVConnectionManagerClass connectionManager;
+		private AVConnectionManagerClass connectionManager = new AVConnectionManagerClass();
 
-		private RenderingControlClass rendererClass;
+		private RenderingControlClass rendererClass = new RenderingControlClass();
 
 		private bool disposed;
 
@@ -93,8 +92,9 @@ namespace MediaController.MediaRenderer
 			{
 				if (!this.disposed)
 				{
-					this.connectionManager = new AVConnectionManagerClass();
-					this.rendererClass = new RenderingControlClass();
+					// The objects made by the field initializers are used, not replaced.
+					this.connectionManager = this.connectionManager ?? new AVConnectionManagerClass();
+					this.rendererClass = this.rendererClass ?? new RenderingControlClass();
 					AVTransportClass aVTransportClass = new AVTransportClass();
 					this.transport = new TransportHelper(aVTransportClass);
 					this.connectionManager.Init(renderer.InternalDevice, server.InternalDevice, aVTransportClass, this.rendererClass);
