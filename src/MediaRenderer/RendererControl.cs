@@ -216,6 +216,8 @@ namespace MediaController.MediaRenderer
                 {
                     throw new StandardErrorException(StandardError.Play); // Device is offline. Tell user to start/fix media renderer device
                 }
+                // A refused or failed connection throws here.
+                objTcpClient.EndConnect(result);
             }
             catch (Exception)
             {
@@ -397,6 +399,10 @@ namespace MediaController.MediaRenderer
 
                 try
                 {
+                    // A connection prepared for another protocol, by ReattachEvents after a Stop or
+                    // for the previous item, is dropped so that one for this protocol is prepared.
+                    if (resToPlay.Protocol != lastProtocol)
+                        DetachEvents();
                     // Stored so ReattachEvents can prepare a replacement connection with the same
                     // protocol.
                     lastProtocol = resToPlay.Protocol;

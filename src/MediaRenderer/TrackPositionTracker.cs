@@ -92,8 +92,9 @@ namespace MediaController.MediaRenderer
 			{
 				if (!this.disposed)
 				{
-					this.connectionManager = new AVConnectionManagerClass();
-					this.rendererClass = new RenderingControlClass();
+					// The objects made by the field initializers are used, not replaced.
+					this.connectionManager = this.connectionManager ?? new AVConnectionManagerClass();
+					this.rendererClass = this.rendererClass ?? new RenderingControlClass();
 					AVTransportClass aVTransportClass = new AVTransportClass();
 					this.transport = new TransportHelper(aVTransportClass);
 					this.connectionManager.Init(renderer.InternalDevice, server.InternalDevice, aVTransportClass, this.rendererClass);
@@ -290,6 +291,8 @@ namespace MediaController.MediaRenderer
 		{
 			if (!this.disposed)
 			{
+				// The renderer drops its subscriptions to this tracker before the objects go.
+				this.DetachEvents();
 				if (this.transport != null && Marshal.IsComObject(this.transport.Transport))
 				{
 					Marshal.ReleaseComObject(this.transport.Transport);

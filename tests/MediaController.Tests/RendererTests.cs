@@ -159,5 +159,11 @@ namespace MediaController.Tests
             Assert.Equal("http://127.0.0.1:9/sd.mp4", chosen.Url.OriginalString);
             Assert.Equal("http://127.0.0.1:9/hd.wmv", new ResolutionSelector().GetBestResolution("http-get:*:video/x-ms-wmv:DLNA.ORG_PN=WMVMED_BASE", Movie()).Url.OriginalString);
         }
+
+        [Fact]
+        public void ManagerGivesNoRendererForAnUnknownUdn()
+        {
+            Assert.Null(new RendererManager().GetRendererByName("uuid:00000000-0000-0000-0000-000000000000"));
+        }
     }
 }
