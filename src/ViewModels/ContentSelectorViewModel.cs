@@ -398,6 +398,8 @@ namespace MediaController.ViewModels
             }
         }
 
+        private RendererViewModel subscribedCenterRenderer;
+
         private void DeviceSelectorViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "CenterRenderer")
@@ -406,9 +408,12 @@ namespace MediaController.ViewModels
                 this.OnPropertyChanged("CurrentRendererName");
 
                 // Subscribing to the new center renderer lets nPlayList refresh when its playlist
-                // changes.
-                if (this.MainViewModel.DeviceSelectorViewModel.CenterRenderer != null)
-                    this.MainViewModel.DeviceSelectorViewModel.CenterRenderer.PropertyChanged += new PropertyChangedEventHandler(CenterRenderer_PropertyChanged);
+                // changes. The previous center renderer is unsubscribed first.
+                if (this.subscribedCenterRenderer != null)
+                    this.subscribedCenterRenderer.PropertyChanged -= new PropertyChangedEventHandler(CenterRenderer_PropertyChanged);
+                this.subscribedCenterRenderer = this.MainViewModel.DeviceSelectorViewModel.CenterRenderer;
+                if (this.subscribedCenterRenderer != null)
+                    this.subscribedCenterRenderer.PropertyChanged += new PropertyChangedEventHandler(CenterRenderer_PropertyChanged);
             }                
         }
 
@@ -821,7 +826,7 @@ namespace MediaController.ViewModels
             CollectionViewGroup cg = param as CollectionViewGroup;
             foreach (LibraryContainerViewModel item in cg.Items)
             {
-                if (this.MainViewModel != null)
+                if (this.MainViewModel != null && this.MainViewModel.DeviceSelectorViewModel.CenterRenderer != null)
                     this.MainViewModel.DeviceSelectorViewModel.CenterRenderer.AddToPlayListAsync(item.ItemData);
             }
         }
@@ -898,7 +903,7 @@ namespace MediaController.ViewModels
 
         private void OnAddCheckItemToPlayListCommand()
         {
-            if (this.MainViewModel == null)
+            if (this.MainViewModel == null || this.MainViewModel.DeviceSelectorViewModel.CenterRenderer == null)
                 return;
 
             // This walks all of Contents, not just the visible view. Items ticked in another view,
@@ -922,7 +927,7 @@ namespace MediaController.ViewModels
 
         private void OnPlayNowCommand()
         {
-            if (this.MainViewModel == null)
+            if (this.MainViewModel == null || this.MainViewModel.DeviceSelectorViewModel.CenterRenderer == null)
                 return;
 
             // Only the first ticked item in Contents order is added and played. The rest are only
@@ -1327,14 +1332,19 @@ namespace MediaController.ViewModels
         #region IServerManagerCallback
         public void ServerAdded(Server server)
         {
+            // From any other thread the whole call is marshalled to the UI thread, because Servers
+            // is bound to the UI; the Servers lock is then never held while waiting on that thread.
+            if (!Application.Current.Dispatcher.CheckAccess())
+            {
+                Application.Current.Dispatcher.Invoke(new Action(() => ServerAdded(server)));
+                return;
+            }
             lock (Servers)
             {
                 // A server whose UniqueDeviceName is already in Servers is not added again and is
                 // not re-sent to the aggregation.
                 if (Servers.Where(s => s.UniqueDeviceName.Equals(server.UniqueDeviceName)).Count() == 0)
                 {
-                    // On the UI thread the server is added directly. From any other thread the
-                    // change is marshalled, because Servers is bound to the UI.
                     if (Application.Current.Dispatcher.CheckAccess())
                     {
                         Servers.Add(new ServerViewModel(server));
@@ -1375,11 +1385,12 @@ namespace MediaController.ViewModels
 
         public void ServerRemoved(Server server)
         {
-            lock (Servers)
-            {
-                // Removing the entry, detaching its content and telling renderers all happen
-                // together on the UI thread while the Servers lock is held.
-                Application.Current.Dispatcher.Invoke(new Action(delegate
+            // Removing the entry, detaching its content and telling renderers all happen
+            // together on the UI thread while the Servers lock is held. The lock is taken there,
+            // as in ServerAdded, so no thread holds it while waiting on the UI thread.
+            Application.Current.Dispatcher.Invoke(new Action(delegate
+                {
+                    lock (Servers)
                     {
                         ServerViewModel serverViewModel = (from r in Servers where r.UniqueDeviceName.Equals(server.UniqueDeviceName) select r).FirstOrDefault();
                         if (serverViewModel != null)
@@ -1394,8 +1405,8 @@ namespace MediaController.ViewModels
                         {
                             rvm.ServerRemoved(server.UniqueDeviceName); 
                         }
-                    }));
-            }
+                    }
+                }));
             int serverCount = Servers.Count;
         }
 

@@ -183,7 +183,10 @@ namespace MediaController.ViewModels
                     // disposed here.
                     if(renderer.Renderer == null)
                     {
-                        Renderers.Remove(renderer);
+                        lock (Renderers)
+                        {
+                            Renderers.Remove(renderer);
+                        }
                         renderer.Dispose();
                     }
                     else

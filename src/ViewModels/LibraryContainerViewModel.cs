@@ -61,7 +61,7 @@ namespace MediaController.ViewModels
                     ();
 
         private static AutoResetEvent
-            evtImageUpdate;
+            evtImageUpdate = new AutoResetEvent(false);
 
         /// <summary>
         /// Starts signalled so the first thumbnail download can begin at once. Each later download
@@ -83,7 +83,7 @@ namespace MediaController.ViewModels
         public LibraryContainerViewModel(LibraryContainer libraryContainer)
         {
             _LibraryContainer = libraryContainer;
-            NumItems++;
+            Interlocked.Increment(ref NumItems);
         }
 
         /// <summary>
@@ -444,7 +444,7 @@ namespace MediaController.ViewModels
         /// </summary>
         private void OnQuickAddToPlayListCommand()
         {
-            if (MainViewModel != null)
+            if (MainViewModel != null && MainViewModel.DeviceSelectorViewModel.CenterRenderer != null)
             {
                 /* Add single item to the current play list. */
                 MainViewModel.DeviceSelectorViewModel.CenterRenderer.AddToPlayListAsync(_LibraryContainer);
@@ -764,7 +764,6 @@ namespace MediaController.ViewModels
             Thread
                 .CurrentThread
                 .Priority = ThreadPriority.BelowNormal;
-            evtImageUpdate = new AutoResetEvent(false);
             while (true)
             {
                 // An exception ends only the current pass. The empty catch keeps the loop waiting
@@ -791,11 +790,11 @@ namespace MediaController.ViewModels
                             var x = pendingImageUpdates.Dequeue();
 
                             // Skips requests whose view model has already been collected.
-                            if (!x.IsAlive)
+                            LIBContainerLVMObject = x.Target;
+                            if (LIBContainerLVMObject == null)
                             {
                                 continue;
                             }
-                            LIBContainerLVMObject = x.Target;
                         }
 
 
@@ -848,8 +847,16 @@ namespace MediaController.ViewModels
                        lc._LibraryContainer.Server.NetworkInterfaceIPAddress + sUrl;
             }
 
+            // An address that is not a URI fails like a download, so the next one can start.
+            Uri uri;
+            if (!Uri.TryCreate(sUrl, UriKind.Absolute, out uri))
+            {
+                evtImageLoaded.Set();
+                return;
+            }
+
             // Add a random value to trick caching of the albumart. Needed to support DVB Channel logos which are dynamic.
-            img.UriSource = new Uri(sUrl);
+            img.UriSource = uri;
             img.DownloadCompleted += lc.OnImageUpdated;
             img.DownloadFailed += lc.OnImageFailed;
             img.EndInit();
@@ -928,7 +935,7 @@ namespace MediaController.ViewModels
 
         ~LibraryContainerViewModel()
         {
-            NumItems--;
+            Interlocked.Decrement(ref NumItems);
         }
 
         /// <summary>

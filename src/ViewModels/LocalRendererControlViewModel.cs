@@ -166,9 +166,13 @@ namespace MediaController.ViewModels
 
         public override void Jump(object selected)
         {
-            // A selection that is not a ListViewItem leaves item null, so Content throws here
-            // rather than returning.
+            // A selection that is not a ListViewItem, or whose content is not a playlist item, is
+            // ignored.
             ListViewItem item = selected as ListViewItem;
+            if (item == null)
+            {
+                return;
+            }
             PlayListItemViewModel deviceListViewModel = item.Content as PlayListItemViewModel;
             if (deviceListViewModel == null)
             {
@@ -314,9 +318,10 @@ namespace MediaController.ViewModels
                         _volume = GetVolume();
                     }
                 }
-                // Unlike the other calls this does not check for subscribers and throws if none
-                // are attached.
-                _updateUIEvent(RendererUIChangedPoint.Volume);
+                if (_updateUIEvent != null)
+                {
+                    _updateUIEvent(RendererUIChangedPoint.Volume);
+                }
             }
         }
 
@@ -332,7 +337,10 @@ namespace MediaController.ViewModels
             {
                 //not muted
                 _localElement.IsMuted = !value;
-                _updateUIEvent(RendererUIChangedPoint.Volume);
+                if (_updateUIEvent != null)
+                {
+                    _updateUIEvent(RendererUIChangedPoint.Volume);
+                }
             }
         }
 
@@ -417,7 +425,10 @@ namespace MediaController.ViewModels
         public override bool SetMute(bool fMute)
         {
             _localElement.IsMuted = fMute;
-            _updateUIEvent(RendererUIChangedPoint.Volume);
+            if (_updateUIEvent != null)
+            {
+                _updateUIEvent(RendererUIChangedPoint.Volume);
+            }
             return true;
         }
         /// <summary>

@@ -727,6 +727,7 @@ namespace MediaController.ViewModels
                 else
                 {
                     Application.Current.Dispatcher.BeginInvoke(new TimerCallback(UpdateSharingStatus), DispatcherPriority.ApplicationIdle, new object[] { state });
+                    return;
                 }
 
                 // The label uses the "SharingText" or "SharingText2" format by the current
@@ -996,8 +997,8 @@ namespace MediaController.ViewModels
        }
 
        /// <summary>
-       /// Only a renderer found in the on-hold list moves back to Renderers. It keeps its existing
-       /// view model, with IsOnHold cleared.
+       /// A renderer found in the on-hold list moves back to Renderers. It keeps its existing
+       /// view model, with IsOnHold cleared. Any other renderer is added with a new view model.
        /// </summary>
        public void RendererAdded(Renderer renderer)
        {
@@ -1010,6 +1011,10 @@ namespace MediaController.ViewModels
 
                    rendererOnHold.IsOnHold = false;
                    this._renderers.Add(rendererOnHold);               
+               }
+               else
+               {
+                   this._renderers.Add(new RendererViewModel(renderer));
                }
                // The scanning indicator is hidden in both branches. Only the no-renderers warning
                // depends on the count.
@@ -1149,6 +1154,9 @@ namespace MediaController.ViewModels
        {
            if (this.Temp == null)
                this.Temp = this.Items;
+           // Before any library view is chosen there is nothing to filter.
+           if (this.Temp == null)
+               return;
 
            if (text != string.Empty)
            {
@@ -1204,6 +1212,12 @@ namespace MediaController.ViewModels
                     _sharingTimeout.Change(Timeout.Infinite, Timeout.Infinite);
                     _sharingTimeout.Dispose();
                     _sharingTimeout = null;
+                }
+                if (_deviceScanningTimer != null)
+                {
+                    _deviceScanningTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                    _deviceScanningTimer.Dispose();
+                    _deviceScanningTimer = null;
                 }
             }
         }

@@ -105,10 +105,13 @@ namespace MediaController.ViewModels
             this.Name = ni.Name;
 
             // Only adapters attached to a network the Network List Manager reports as connected
-            // are found; for any other adapter this returns null and the constructor stops here,
-            // so Status stays null and ipAddress stays unset.
+            // are found; any other adapter is shown as not connected, and ipAddress stays unset.
             INetworkConnection connection = GetCurConnection(ni.Id);
-            if (connection == null) return;
+            if (connection == null)
+            {
+                this.Status = LocalizeResourceManager.GetString("STR_NOT_CONNECTED");
+                return;
+            }
 
             // When an adapter has several IPv4 addresses the loop keeps overwriting ipAddress, so
             // the last one listed is the one shown in Status and SubIP1 to SubIP4.

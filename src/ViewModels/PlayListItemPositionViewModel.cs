@@ -28,6 +28,7 @@ namespace MediaController.ViewModels
                     // Recalculate before notifying so bindings read the updated percentage.
                     CalculatePosition( );
                     OnPropertyChanged( "Duration" );
+                    OnPropertyChanged( "PositionView" );
                 }
             }
         }
@@ -45,8 +46,8 @@ namespace MediaController.ViewModels
                     _PlayListItemPosition.Position = value;
                     CalculatePosition();
                     OnPropertyChanged( "Position" );
-                    // PositionView changes with Position, so both notifications are raised; the
-                    // Duration setter raises only Duration.
+                    // PositionView changes with Position, so both notifications are raised, as in
+                    // the Duration setter.
                     OnPropertyChanged( "PositionView" );
                 }
             }
@@ -92,8 +93,8 @@ namespace MediaController.ViewModels
 
         private void CalculatePosition()
         {
-            // Only when both values are MinValue is the percentage forced to 0.
-            if ( Duration == TimeSpan.MinValue && Position == TimeSpan.MinValue )
+            // An unknown (MinValue) or zero duration gives 0.
+            if ( Duration <= TimeSpan.Zero )
             {
                 _position = 0;
             }
@@ -101,7 +102,7 @@ namespace MediaController.ViewModels
             {
                 double duration = Duration.TotalSeconds;
                 double position = this.Position.TotalSeconds;
-                // Example: 30 s of 120 s gives 25. A zero duration gives infinity or NaN here.
+                // Example: 30 s of 120 s gives 25.
                 _position = position/duration*100;
                 return;
             }

@@ -132,7 +132,10 @@ namespace MediaController.ViewModels
                     case "Volume":
                         if (!double.TryParse(value, out num)) break;
                         this._volume = num;
-                        this.ct(RendererUIChangedPoint.Volume);
+                        if (this.ct != null)
+                        {
+                            this.ct(RendererUIChangedPoint.Volume);
+                        }
                         return;
                     case "TransportStatus":
                         return;
@@ -405,11 +408,14 @@ namespace MediaController.ViewModels
         }
 
         /// <summary>
-        /// selected must be a ListViewItem. Content that is not a PlayListItemViewModel is ignored.
+        /// A selection that is not a ListViewItem, or content that is not a PlayListItemViewModel,
+        /// is ignored.
         /// </summary>
         public override void Jump(object selected)
         {
             ListViewItem item = selected as ListViewItem;
+            if (item == null)
+                return;
             PlayListItemViewModel content = item.Content as PlayListItemViewModel;
             if (content == null)
                 return;
@@ -631,7 +637,10 @@ namespace MediaController.ViewModels
                 {
                     this._volume = this.GetVolume();
                 }
-                this.ct(RendererUIChangedPoint.Volume);
+                if (this.ct != null)
+                {
+                    this.ct(RendererUIChangedPoint.Volume);
+                }
             }
         }
 
@@ -747,7 +756,10 @@ namespace MediaController.ViewModels
                     this.Volume = 0.0;
                 }
 
-                this.ct(RendererUIChangedPoint.Volume);
+                if (this.ct != null)
+                {
+                    this.ct(RendererUIChangedPoint.Volume);
+                }
             }
         }
 
@@ -760,13 +772,17 @@ namespace MediaController.ViewModels
         }
 
         /// <summary>
-        /// Uses the renderer's own mute. The UI is notified only on success.
+        /// Uses the renderer's own mute. Without a renderer it fails. The UI is notified only on
+        /// success.
         /// </summary>
         public override bool SetMute(bool fMute)
         {
-            if (this.renderer.SetMute(fMute))
+            if ((this.renderer != null) && this.renderer.SetMute(fMute))
             {
-                this.ct(RendererUIChangedPoint.Volume);
+                if (this.ct != null)
+                {
+                    this.ct(RendererUIChangedPoint.Volume);
+                }
                 return true;
             }
             return false;
@@ -774,8 +790,8 @@ namespace MediaController.ViewModels
                    
         /// <summary>
         /// Probes once by writing the current volume back, and caches the result in
-        /// _supportsSetVolume. Any exception marks volume as unsupported. Outside Play and Pause it
-        /// returns false without probing or caching.
+        /// _supportsSetVolume. A refusal or any exception marks volume as unsupported. Outside Play
+        /// and Pause, or with no renderer, it returns false without probing or caching.
         /// </summary>
         public override bool CanSetVolume
         {
@@ -790,8 +806,7 @@ namespace MediaController.ViewModels
                 {
                     if (this.renderer != null)
                     {
-                        this.renderer.SetVolume(this.renderer.GetVolume());
-                        this._supportsSetVolume = true;
+                        this._supportsSetVolume = this.renderer.SetVolume(this.renderer.GetVolume());
                     }
                 }
                 catch
@@ -799,7 +814,7 @@ namespace MediaController.ViewModels
                     this._supportsSetVolume = false;
                 }
 
-                return (bool)this._supportsSetVolume;
+                return this._supportsSetVolume == true;
             }
         }
 
