@@ -997,8 +997,8 @@ namespace MediaController.ViewModels
        }
 
        /// <summary>
-       /// A renderer found in the on-hold list moves back to Renderers. It keeps its existing
-       /// view model, with IsOnHold cleared. Any other renderer is added with a new view model.
+       /// Only a renderer found in the on-hold list moves back to Renderers. It keeps its existing
+       /// view model, with IsOnHold cleared.
        /// </summary>
        public void RendererAdded(Renderer renderer)
        {
@@ -1011,10 +1011,6 @@ namespace MediaController.ViewModels
 
                    rendererOnHold.IsOnHold = false;
                    this._renderers.Add(rendererOnHold);               
-               }
-               else
-               {
-                   this._renderers.Add(new RendererViewModel(renderer));
                }
                // The scanning indicator is hidden in both branches. Only the no-renderers warning
                // depends on the count.

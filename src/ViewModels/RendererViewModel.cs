@@ -67,9 +67,8 @@ namespace MediaController.ViewModels
         }
 
         /// <summary>
-        /// The control view model reads Renderer in its constructor, so it is set first. The
-        /// control's Volume and Mute raise UpdateUIEvent without a null check: it is subscribed here
-        /// before anything can use them.
+        /// The control view model reads Renderer in its constructor, so it is set first. Its
+        /// UpdateUIEvent is subscribed here before anything can use it.
         /// </summary>
         private RendererViewModel(string uniqueDeviceName, string name, Renderer renderer)
         {
