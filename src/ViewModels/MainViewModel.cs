@@ -727,6 +727,7 @@ namespace MediaController.ViewModels
                 else
                 {
                     Application.Current.Dispatcher.BeginInvoke(new TimerCallback(UpdateSharingStatus), DispatcherPriority.ApplicationIdle, new object[] { state });
+                    return;
                 }
 
                 // The label uses the "SharingText" or "SharingText2" format by the current
@@ -1149,6 +1150,9 @@ namespace MediaController.ViewModels
        {
            if (this.Temp == null)
                this.Temp = this.Items;
+           // Before any library view is chosen there is nothing to filter.
+           if (this.Temp == null)
+               return;
 
            if (text != string.Empty)
            {
@@ -1204,6 +1208,12 @@ namespace MediaController.ViewModels
                     _sharingTimeout.Change(Timeout.Infinite, Timeout.Infinite);
                     _sharingTimeout.Dispose();
                     _sharingTimeout = null;
+                }
+                if (_deviceScanningTimer != null)
+                {
+                    _deviceScanningTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                    _deviceScanningTimer.Dispose();
+                    _deviceScanningTimer = null;
                 }
             }
         }
