@@ -239,12 +239,11 @@ namespace MediaController
         }
 
         /// <summary>
-        /// The body only acts when the flag is already false, and setting false again returns
-        /// early, so a tick never clears the busy state.
+        /// Clears a busy state that is still set when the 20-second timer ticks.
         /// </summary>
         void timer_Tick(object sender, EventArgs e)
         {
-            if (_bBusyState == false)
+            if (_bBusyState == true)
             {
                 bBusyState = false;
             }

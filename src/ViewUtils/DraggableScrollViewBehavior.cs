@@ -143,7 +143,7 @@ namespace MediaController.ViewUtils
             _bScrollByUnit = AssociatedObject.CanContentScroll;
             if (_bScrollByUnit)
             {
-                _scrollAmount = _itemHeight - (e.GetPosition(AssociatedObject).X % _itemHeight);
+                _scrollAmount = _itemHeight - (e.GetPosition(AssociatedObject).Y % _itemHeight);
             }
         }
 

@@ -42,14 +42,12 @@ namespace MediaController.ViewUtils
                 this.AssociatedObject.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
         }
 
-        /// <summary>
-        /// Only KeyDown is removed here; the GotFocus and LostFocus handlers stay attached after
-        /// detaching.
-        /// </summary>
         protected override void OnDetaching()
         {
             base.OnDetaching();
             this.AssociatedObject.KeyDown -= AssociatedObject_KeyDown;
+            this.AssociatedObject.GotFocus -= AssociatedObject_GotFocus;
+            this.AssociatedObject.LostFocus -= AssociatedObject_LostFocus;
         }
     }
 }

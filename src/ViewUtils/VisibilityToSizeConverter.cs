@@ -18,7 +18,7 @@ namespace MediaController.ViewUtils
             var visibility = (Visibility)value;
             if (visibility == Visibility.Collapsed)
             {
-                return 0;
+                return 0d;
             }
 
             return double.NaN;

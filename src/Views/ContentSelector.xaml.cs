@@ -332,6 +332,8 @@ namespace MediaController.Views
                         item.IsItemChecked = true;
                     }
                 }
+                // Handled, so the ListView does not also act on Space and change the selection.
+                e.Handled = true;
             }
         }
 

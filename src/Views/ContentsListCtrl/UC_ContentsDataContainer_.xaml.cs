@@ -23,11 +23,12 @@ namespace MediaController.Views.ContentsListCtrl
 
 
         /// <summary>
-        /// Loaded can fire more than once, and each run appends the same entries to both
-        /// collections again.
+        /// Loaded can fire more than once, so the handler unhooks itself and the entries are
+        /// added only once.
         /// </summary>
         void UC_ContentsDataContainer_Loaded(object sender, RoutedEventArgs e)
         {
+            this.Loaded -= new RoutedEventHandler(UC_ContentsDataContainer_Loaded);
 
        ContentsData          m_contentsData1 = new ContentsData(){strFileName = "1Stand By Me.avi",IsCheck =true,mediaType = MEDIATYPE.MUSIC,strSize = "1.2 Gb",strTime = "02:04:50"};
        ContentsData          m_contentsData2 = new ContentsData(){strFileName = "2Stand By Me.avi",IsCheck =true,mediaType = MEDIATYPE.MUSIC,strSize = "1.2 Gb",strTime = "02:04:50"};
@@ -63,11 +64,10 @@ namespace MediaController.Views.ContentsListCtrl
             m_contentsList1.listContentData.Add(m_contentsData3);
             listContentsList.Add(m_contentsList1);
 
-            // This changes the same instance that is already in the list. Both list slots then
-            // show "MyDocument Folder" with a count of "8" and share the same seven entries.
-            m_contentsList1.strFileCount = "8";
-            m_contentsList1.strTitle = "MyDocument Folder";
-            listContentsList.Add(m_contentsList1);
+            ContentsList m_contentsList2 = new ContentsList();
+            m_contentsList2.strFileCount = "8";
+            m_contentsList2.strTitle = "MyDocument Folder";
+            listContentsList.Add(m_contentsList2);
 
 
 
@@ -75,10 +75,9 @@ namespace MediaController.Views.ContentsListCtrl
              foreach (ContentsList cl in listContentsList)
             {
                 UC_MovieFolder uc = new UC_MovieFolder();
-                // The second value is a fixed 8, not derived from cl.strFileCount or the number of
-                // entries.
-                uc.expanderMovieFolder.DataContext = new bi<string,int>(cl.strTitle, 8);
+                uc.expanderMovieFolder.DataContext = new bi<string,int>(cl.strTitle, cl.listContentData.Count);
                 uc.list.ItemsSource = cl.listContentData;
+                lvContainer.Items.Add(uc);
             }
 
         }

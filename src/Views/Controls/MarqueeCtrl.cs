@@ -103,8 +103,8 @@ namespace MediaController.Views.Controls
         {
             double width, height;
             // The glow is widthRatio times the control's height, so a 20-pixel-high strip gets a
-            // 200-pixel glow. If Enabled turns on before layout, ActualHeight is 0 and the glow
-            // has no width.
+            // 200-pixel glow. If Enabled turns on before layout, ActualHeight is 0 here, and
+            // BeginMarquee sets the size again once SizeChanged reports the laid-out height.
             width = height = this.ActualHeight;
             canvasRoot = new Canvas();
 
@@ -148,9 +148,10 @@ namespace MediaController.Views.Controls
             // after disabling, start no animation.
             if (null == mc)
                 return;
-            // The height is refreshed here because CreateLayout took the height at creation time,
-            // and a resize may have changed it since.
+            // The size is refreshed here because CreateLayout took the height at creation time,
+            // and layout or a resize may have changed it since.
             mc.Height = this.ActualHeight;
+            mc.Width = this.ActualHeight * widthRatio;
             DoubleAnimationUsingKeyFrames animation = new DoubleAnimationUsingKeyFrames();
             SplineDoubleKeyFrame frame1 = new SplineDoubleKeyFrame()
             {

@@ -40,8 +40,8 @@ namespace MediaController.Views.DeviceControl
 
             try
             {
-                // Starts from the current Width; the catch falls back to 0 if reading it throws.
-                widthAni.From = this.Width;
+                // Starts from the current Width, or from 0 while Width was never set (NaN).
+                widthAni.From = double.IsNaN(this.Width) ? 0d : this.Width;
             }
             catch (Exception)
             {

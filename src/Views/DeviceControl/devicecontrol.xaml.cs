@@ -120,8 +120,8 @@ namespace MediaController.Views.DeviceControl
         }
 
         /// <summary>
-        /// Loaded is hooked only in this constructor, so the event wiring in DeviceControl_Loaded
-        /// depends on it.
+        /// Loaded and Unloaded are hooked only in this constructor, so the event wiring in
+        /// DeviceControl_Loaded depends on it.
         /// </summary>
         public DeviceControl(object context)
         {
@@ -130,6 +130,7 @@ namespace MediaController.Views.DeviceControl
              _objDContext = context;
             DataContext = context;
             this.Loaded += this.DeviceControl_Loaded;
+            this.Unloaded += this.DeviceControl_Unloaded;
         }
 
         /// <summary>
@@ -160,14 +161,19 @@ namespace MediaController.Views.DeviceControl
         }
 
         /// <summary>
-        /// A null context leaves the current DataContext and controllers unchanged.
+        /// A null context leaves the current DataContext and controllers unchanged. While the
+        /// control is loaded, the PropertyChanged subscription moves to the new view model.
         /// </summary>
         public void SetDataContext(object context)
         {
             _objDContext = context;
             if (_objDContext != null)
             {
+                if (this.IsLoaded)
+                    (this.DataContext as RendererViewModel).PropertyChanged -= Device_PropertyChanged;
                 this.DataContext = _objDContext;
+                if (this.IsLoaded)
+                    (this.DataContext as RendererViewModel).PropertyChanged += Device_PropertyChanged;
                 this.SetCurrentController();
             }
                 
@@ -351,6 +357,26 @@ namespace MediaController.Views.DeviceControl
         }
 
         /// <summary>
+        /// Undoes the subscriptions of DeviceControl_Loaded, so a later Loaded does not add them
+        /// twice and the view model does not hold on to an unloaded control.
+        /// </summary>
+        private void DeviceControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            this.addbutton.Click -= this.addbutton_Click;
+
+            if (_objDContext != null)
+                (this.DataContext as RendererViewModel).PropertyChanged -= Device_PropertyChanged;
+
+            this.PreviewMouseLeftButtonDown -= this.DeviceControl_MouseLeftButtonDown;
+            this.PreviewMouseLeftButtonUp -= this.DeviceControl_MouseLeftButtonUp;
+
+            this.ui_MovieControler.ui_btnFullScreen.Click -= this.enableFullScreen;
+            this.ui_LiveTVControler.ui_btnFullScreen.Click -= this.enableFullScreen;
+            this.ui_MusicControler.ui_btnFullScreen.Click -= this.enableFullScreen;
+            this.ui_PhotoControler.ui_btnFullScreen.Click -= this.enableFullScreen;
+        }
+
+        /// <summary>
         /// Scrolls the playlist so the playing item is near the top. The offset is the index minus
         /// one, so for index 5 the offset is 4. When the list scrolls by item, this leaves the item
         /// before the current one in view. For index 0 the offset is -1, which the ScrollViewer
@@ -446,6 +472,7 @@ namespace MediaController.Views.DeviceControl
 
         private void DeviceControl_Completed(object sender, EventArgs e)
         {
+            ((Application.Current.MainWindow as PeakMain).Resources["DeviceNameDown"] as Storyboard).Completed -= DeviceControl_Completed;
             this.ui_tbkRenderer.Visibility = System.Windows.Visibility.Visible;
         }
 
@@ -704,7 +731,7 @@ namespace MediaController.Views.DeviceControl
 
             try
             {
-                widthAni.From = this.Width;
+                widthAni.From = double.IsNaN(this.Width) ? 0d : this.Width;
             }
             catch(Exception )
             {

@@ -126,6 +126,14 @@ namespace MediaController.Views.Renderer
 
         void itemsCtrl_PreviewDragOver(object sender, DragEventArgs e)
         {
+            // Only a row dragged from this list can be dropped here; anything else is refused.
+            if (_dragItem == null || !e.Data.GetDataPresent("AllShare_PlayListDragItem"))
+            {
+                e.Effects = DragDropEffects.None;
+                e.Handled = true;
+                return;
+            }
+
             // DragOver can run after DragLeave has removed the ghost, so it is recreated here.
             Point dragPos = e.GetPosition(_dragItem);
 
@@ -213,7 +221,7 @@ namespace MediaController.Views.Renderer
 
         void itemsCtrl_PreviewDrop(object sender, DragEventArgs e)
         {
-            if (_targetIndex != -1)
+            if (_targetIndex != -1 && e.Data.GetDataPresent("AllShare_PlayListDragItem"))
             {
                 // Removing the dragged item first shifts later slots up by one. For example,
                 // moving from 1 to slot 4 is stored as MovePlayListItem(1, 3).

@@ -33,12 +33,13 @@ namespace MediaController.Views.Setting
         }
 
         /// <summary>
-        /// Stores the checked icon type on the selected renderer. If no radio button is checked,
-        /// the type is left as it was.
+        /// Stores the checked icon type on the selected renderer. If no renderer is selected, or no
+        /// radio button is checked, nothing changes.
         /// </summary>
         private void ui_btnApply_Click(object sender, RoutedEventArgs e)
         {
             var selectedRenderer = listRenderer.SelectedItem as RendererViewModel;
+            if (selectedRenderer == null) return;
 
             if (ui_btnTV.IsChecked == true)
                 selectedRenderer.RenderType = RENDERERTYPE.TV;
