@@ -14,7 +14,7 @@ namespace MediaController.Utils
     {
         private const int InitialBufferSize = 2048;
 
-        private LogLevel currentLevel = 0;
+        private LogLevel currentLevel = LogLevel.OFF;
         private string fileName = string.Empty;
         private StringBuilder localBuffer;
         private AutoResetEvent evtWrite = null;
