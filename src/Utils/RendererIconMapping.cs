@@ -27,10 +27,10 @@ namespace MediaController.Utils
             defaultImage = new BitmapImage(new Uri("pack://application:,,,/Resources/TV_Icon.png"));
             try
             {
-                System.Windows.Resources.StreamResourceInfo uri = Application.GetResourceStream(new Uri("pack://application:,,,/Resources/RendererIconMapping.xml"));
+                System.Windows.Resources.StreamResourceInfo resource = Application.GetResourceStream(new Uri("pack://application:,,,/Resources/RendererIconMapping.xml"));
                 // Setting XmlResolver to null stops external entities and DTDs from being resolved
                 // while reading the embedded file.
-                reader = new XmlTextReader(uri.Stream) { XmlResolver = null };
+                reader = new XmlTextReader(resource.Stream) { XmlResolver = null };
                 while (reader.Read())
                 {
                     if (reader.NodeType == XmlNodeType.Element)
