@@ -21,11 +21,10 @@ namespace MediaController.Common
                 if (asm != null)
                 {
                     Type wmplss = asm.GetType("WMLSS.WindowsMediaLibrarySharingServicesClass");
-                    object obj = asm.CreateInstance(wmplss.FullName);
-                    Type t = wmplss;
+                    object service = asm.CreateInstance(wmplss.FullName);
                     // Passes a one-element argument array holding null, because the control-panel
                     // method takes one parameter.
-                    t.InvokeMember("showShareMediaCPL", BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Instance, null, obj, new object[1]);
+                    wmplss.InvokeMember("showShareMediaCPL", BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Instance, null, service, new object[1]);
                 }
             }
             catch (Exception ex)
@@ -51,14 +50,14 @@ namespace MediaController.Common
                 if (asm != null)
                 {
                     Type wmplss = asm.GetType("WMLSS.WindowsMediaLibrarySharingServicesClass");
-                    object obj = asm.CreateInstance(wmplss.FullName);
+                    object service = asm.CreateInstance(wmplss.FullName);
                     wmplss.InvokeMember(
-                        "userHomeMediaSharingState", BindingFlags.SetProperty | BindingFlags.Public | BindingFlags.Instance, null, obj, new object[] { value });
+                        "userHomeMediaSharingState", BindingFlags.SetProperty | BindingFlags.Public | BindingFlags.Instance, null, service, new object[] { value });
 
                     // Both properties get the same value, so turning sharing off also withdraws
                     // access for all devices.
                     wmplss.InvokeMember(
-                        "allowSharingToAllDevices", BindingFlags.SetProperty | BindingFlags.Public | BindingFlags.Instance, null, obj, new object[] { value });
+                        "allowSharingToAllDevices", BindingFlags.SetProperty | BindingFlags.Public | BindingFlags.Instance, null, service, new object[] { value });
                 }
 
             }
@@ -88,16 +87,15 @@ namespace MediaController.Common
             {
                 // Creating this instance directly means the call also depends on a compile-time
                 // reference to the interop type, not only on the reflective load below.
-                var tt = new WMLSS.WindowsMediaLibrarySharingServicesClass();
+                new WMLSS.WindowsMediaLibrarySharingServicesClass();
 
                 Assembly asm = Assembly.Load("Interop.WMLSS");
                 if (asm != null)
                 {
                     Type wmplss = asm.GetType("WMLSS.WindowsMediaLibrarySharingServicesClass");
-                    object obj = asm.CreateInstance(wmplss.FullName);
-                    object bresult = wmplss.InvokeMember(
-                        "userHomeMediaSharingState", BindingFlags.GetProperty | BindingFlags.Public | BindingFlags.Instance, null, obj, null);
-                    return (bool)bresult;
+                    object service = asm.CreateInstance(wmplss.FullName);
+                    return (bool)wmplss.InvokeMember(
+                        "userHomeMediaSharingState", BindingFlags.GetProperty | BindingFlags.Public | BindingFlags.Instance, null, service, null);
 
                 }
 
@@ -122,10 +120,9 @@ namespace MediaController.Common
                 if (asm != null)
                 {
                     Type wmplss = asm.GetType("WMLSS.WindowsMediaLibrarySharingServicesClass");
-                    object obj = asm.CreateInstance(wmplss.FullName);
-                    object bresult = wmplss.InvokeMember(
-                        "userHomeMediaSharingLibraryName", BindingFlags.GetProperty | BindingFlags.Public | BindingFlags.Instance, null, obj, null);
-                    return (string)bresult;
+                    object service = asm.CreateInstance(wmplss.FullName);
+                    return (string)wmplss.InvokeMember(
+                        "userHomeMediaSharingLibraryName", BindingFlags.GetProperty | BindingFlags.Public | BindingFlags.Instance, null, service, null);
 
                 }
             }
@@ -149,9 +146,9 @@ namespace MediaController.Common
                 if (asm != null)
                 {
                     Type wmplss = asm.GetType("WMLSS.WindowsMediaLibrarySharingServicesClass");
-                    object obj = asm.CreateInstance(wmplss.FullName);
+                    object service = asm.CreateInstance(wmplss.FullName);
                     wmplss.InvokeMember(
-                        "userHomeMediaSharingLibraryName", BindingFlags.SetProperty | BindingFlags.Public | BindingFlags.Instance, null, obj, new object[] { name });
+                        "userHomeMediaSharingLibraryName", BindingFlags.SetProperty | BindingFlags.Public | BindingFlags.Instance, null, service, new object[] { name });
                 }
             }
             catch (Exception ex)
