@@ -50,8 +50,7 @@ namespace MediaController.MediaServer
                 {
                     // An unknown UDN makes the indexer throw. The catch turns that, and a null
                     // key, into a null result.
-                    Server server = ServerMap[udn];
-                    return server;
+                    return ServerMap[udn];
                 }
                 catch (Exception)
                 {
@@ -88,15 +87,13 @@ namespace MediaController.MediaServer
 
         public bool CheckAccess(string uniquename)
         {
-            bool accessible;
             lock (ServerMap)
             {
                 // Present takes the same lock again. Monitor locks are re-entrant on one thread,
                 // so this does not block. The accessibility probe runs while the lock is held.
                 if (Present(uniquename))
                 {
-                    accessible = Helper.IsDeviceAccessible(ServerMap[uniquename].InternalDevice);
-                    return accessible;
+                    return Helper.IsDeviceAccessible(ServerMap[uniquename].InternalDevice);
                 }
             }
             return false;
@@ -131,12 +128,12 @@ namespace MediaController.MediaServer
                     server = new Server
                     {
                         ServerManager = this,
-                        InternalDevice = (UPNPAVTOOLKITlib.IUPnPDevice)(object)pDevice,
+                        InternalDevice = (UPNPAVTOOLKITlib.IUPnPDevice)pDevice,
                         UniqueDeviceName = device.UniqueDeviceName,
                         Name = Helper.FormatFriendlyName(device.FriendlyName),
                         Description = device.Description,
                         NetworkInterfaceIPAddress = Helper.GetIPAddressForInterface(pIntf),
-                        DeviceIPAddress = Helper.GetDeviceIPAddress((UPNPAVTOOLKITlib.IUPnPDevice)(object)pDevice)
+                        DeviceIPAddress = Helper.GetDeviceIPAddress((UPNPAVTOOLKITlib.IUPnPDevice)pDevice)
                     };
                     // The server is added while the lock is held. Observers are called after the
                     // lock block ends, so a callback that queries this manager is not running
@@ -191,11 +188,11 @@ namespace MediaController.MediaServer
                 return null;
             Server server = new Server
             {
-                InternalDevice = (UPNPAVTOOLKITlib.IUPnPDevice)(object)dev,
+                InternalDevice = (UPNPAVTOOLKITlib.IUPnPDevice)dev,
                 UniqueDeviceName = dev.UniqueDeviceName,
                 Name = Helper.FormatFriendlyName(dev.FriendlyName),
                 Description = dev.Description,
-                DeviceIPAddress = Helper.GetDeviceIPAddress((UPNPAVTOOLKITlib.IUPnPDevice)(object)dev)
+                DeviceIPAddress = Helper.GetDeviceIPAddress((UPNPAVTOOLKITlib.IUPnPDevice)dev)
             };
 
             return server;
