@@ -17,7 +17,7 @@ namespace MediaController.Common
         /// <summary>
         /// The UPnP root device finder object.
         /// </summary>
-        private UPNPLib.IUPnPDeviceFinder m_serverFinder;
+        private UPNPLib.IUPnPDeviceFinder m_deviceFinder;
 
         /// <summary>
         /// The UPnP finter token value.
@@ -59,35 +59,35 @@ namespace MediaController.Common
             {
                 // One finder is created on first use and shared by Find, FindSync and FindByUDN.
                 // The header and address family are therefore set only once per finder instance.
-                if (m_serverFinder == null)
+                if (m_deviceFinder == null)
                 {
-                    m_serverFinder = new UPNPLib.UPnPDeviceFinderClass();
-                    UPNPLib.IUPnPHttpHeaderControl httpHeaderControl = (UPNPLib.IUPnPHttpHeaderControl)m_serverFinder;
+                    m_deviceFinder = new UPNPLib.UPnPDeviceFinderClass();
+                    UPNPLib.IUPnPHttpHeaderControl httpHeaderControl = (UPNPLib.IUPnPHttpHeaderControl)m_deviceFinder;
                     // Each header line passed here must end with CRLF.
                     httpHeaderControl.AddRequestHeaders("User-Agent: /ExampleVendor_EasyContentShare/1.00\r\n");
 
                     //IPv4 only 
-                    ((UPNPLib.IUPnPAddressFamilyControl)m_serverFinder).SetAddressFamily(1);
+                    ((UPNPLib.IUPnPAddressFamilyControl)m_deviceFinder).SetAddressFamily(1);
                 }
 
                 // Create an asychronous find request for the given Device type
-                m_lFind = m_serverFinder.CreateAsyncFind(type, 0, this);
+                m_lFind = m_deviceFinder.CreateAsyncFind(type, 0, this);
 
                 // Request that the find for the given device starts.
                 // This will cause 'DeviceAdded' and 'DeviceRemoved' call backs.
-                m_serverFinder.StartAsyncFind(m_lFind);
+                m_deviceFinder.StartAsyncFind(m_lFind);
             }
             catch (System.SystemException)
             {
                 // This is most likely that we are not on the local machine.
                 // In this instance, you could create a MediaServer on the local machine
                 // and search for media on both Servers.
-                if (m_serverFinder != null)
+                if (m_deviceFinder != null)
                 {
                     // The failed finder is released and cleared, so the next call builds a fresh
                     // one with its header and address family set again.
-                    if (Marshal.IsComObject(m_serverFinder)) Marshal.ReleaseComObject(m_serverFinder);
-                    m_serverFinder = null;
+                    if (Marshal.IsComObject(m_deviceFinder)) Marshal.ReleaseComObject(m_deviceFinder);
+                    m_deviceFinder = null;
                 }
             }
         }
@@ -95,19 +95,19 @@ namespace MediaController.Common
         {
             try
             {
-                if (m_serverFinder == null)
+                if (m_deviceFinder == null)
                 {
-                    m_serverFinder = new UPNPLib.UPnPDeviceFinderClass();
-                    UPNPLib.IUPnPHttpHeaderControl httpHeaderControl = (UPNPLib.IUPnPHttpHeaderControl)m_serverFinder;
+                    m_deviceFinder = new UPNPLib.UPnPDeviceFinderClass();
+                    UPNPLib.IUPnPHttpHeaderControl httpHeaderControl = (UPNPLib.IUPnPHttpHeaderControl)m_deviceFinder;
                     httpHeaderControl.AddRequestHeaders("User-Agent: /ExampleVendor_EasyContentShare/1.00\r\n");
 
                     //IPv4 only 
-                    ((UPNPLib.IUPnPAddressFamilyControl)m_serverFinder).SetAddressFamily(1);
+                    ((UPNPLib.IUPnPAddressFamilyControl)m_deviceFinder).SetAddressFamily(1);
                 }
 
                 // FindByType blocks until the search finishes, so avoid calling this on the UI
                 // thread.
-                UPNPLib.UPnPDevices devices = m_serverFinder.FindByType(type,0);
+                UPNPLib.UPnPDevices devices = m_deviceFinder.FindByType(type,0);
                 return devices;
             }
             catch (System.SystemException)
@@ -115,10 +115,10 @@ namespace MediaController.Common
                 // This is most likely that we are not on the local machine.
                 // In this instance, you could create a MediaServer on the local machine
                 // and search for media on both Servers.
-                if (m_serverFinder != null)
+                if (m_deviceFinder != null)
                 {
-                    if (Marshal.IsComObject(m_serverFinder)) Marshal.ReleaseComObject(m_serverFinder);
-                    m_serverFinder = null;
+                    if (Marshal.IsComObject(m_deviceFinder)) Marshal.ReleaseComObject(m_deviceFinder);
+                    m_deviceFinder = null;
                 }
                 // Callers must handle null, which is how any SystemException during the search is
                 // reported.
@@ -130,27 +130,27 @@ namespace MediaController.Common
         {
             try
             {
-                if (m_serverFinder == null)
+                if (m_deviceFinder == null)
                 {
-                    m_serverFinder = new UPNPLib.UPnPDeviceFinderClass();
-                    UPNPLib.IUPnPHttpHeaderControl httpHeaderControl = (UPNPLib.IUPnPHttpHeaderControl)m_serverFinder;
+                    m_deviceFinder = new UPNPLib.UPnPDeviceFinderClass();
+                    UPNPLib.IUPnPHttpHeaderControl httpHeaderControl = (UPNPLib.IUPnPHttpHeaderControl)m_deviceFinder;
                     httpHeaderControl.AddRequestHeaders("User-Agent: /ExampleVendor_EasyContentShare/1.00\r\n");
 
                     //IPv4 only 
-                    ((UPNPLib.IUPnPAddressFamilyControl)m_serverFinder).SetAddressFamily(1);
+                    ((UPNPLib.IUPnPAddressFamilyControl)m_deviceFinder).SetAddressFamily(1);
                 }
 
-                return m_serverFinder.FindByUDN(udn);
+                return m_deviceFinder.FindByUDN(udn);
             }
             catch (System.SystemException)
             {
                 // This is most likely that we are not on the local machine.
                 // In this instance, you could create a MediaServer on the local machine
                 // and search for media on both Servers.
-                if (m_serverFinder != null)
+                if (m_deviceFinder != null)
                 {
-                    if (Marshal.IsComObject(m_serverFinder)) Marshal.ReleaseComObject(m_serverFinder);
-                    m_serverFinder = null;
+                    if (Marshal.IsComObject(m_deviceFinder)) Marshal.ReleaseComObject(m_deviceFinder);
+                    m_deviceFinder = null;
                 }
                 return null;
             }
@@ -171,11 +171,11 @@ namespace MediaController.Common
                 if (disposing)
                 {
                     // get rid of managed resources
-                    if (m_serverFinder != null && m_lFind != 0)
+                    if (m_deviceFinder != null && m_lFind != 0)
                     {
                         // Only the token from the most recent Find is cancelled; without a Find
                         // there is none.
-                        m_serverFinder.CancelAsyncFind(m_lFind);
+                        m_deviceFinder.CancelAsyncFind(m_lFind);
                     }
                     // ProcessDeviceRemoved checks for null, so a removal already queued on the
                     // dispatcher does nothing after Dispose.
@@ -184,13 +184,13 @@ namespace MediaController.Common
                 }
 
                 // get rid of unmanaged resources
-                if (m_serverFinder != null)
+                if (m_deviceFinder != null)
                 {
                     // The finalizer path skips the cancel but still releases the COM object.
-                    if (Marshal.IsComObject(m_serverFinder)) Marshal.ReleaseComObject(m_serverFinder);
+                    if (Marshal.IsComObject(m_deviceFinder)) Marshal.ReleaseComObject(m_deviceFinder);
                 }
 
-                m_serverFinder = null;
+                m_deviceFinder = null;
                 disposed = true;
             }
         }
