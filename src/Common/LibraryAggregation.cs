@@ -224,7 +224,7 @@ namespace MediaController.Common
             }
         }
 
-        private EventHandler ep = null;
+        private EventHandler oneAggregationUpdated = null;
         public event EventHandler OneAggregationUpdated
         {
             // The add and remove accessors are synchronized on this instance so concurrent
@@ -232,12 +232,12 @@ namespace MediaController.Common
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                ep += value;
+                oneAggregationUpdated += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                ep -= value;
+                oneAggregationUpdated -= value;
             }
         }
 
@@ -525,8 +525,8 @@ namespace MediaController.Common
                 if (removeItem != null)
                 {
                     threadList.Remove(removeItem);
-                    if (ep != null)
-                        ep(this, new EventArgs());
+                    if (oneAggregationUpdated != null)
+                        oneAggregationUpdated(this, new EventArgs());
                     // This runs on the finishing worker itself. ExitEvent was already set in
                     // RaiseCompletedEvent, so the wait does not block and no abort happens.
                     StopThread(removeItem);
@@ -597,13 +597,13 @@ namespace MediaController.Common
                 string Result = string.Empty;
                 conDir.Browse(targetContainerID, "BrowseDirectChildren", Filter, StartIndex, RequestCount, "", ref Result, ref NumberReturned, ref TotalMatches, ref UpdateID);
 
-                UPnPObjectCollectionClass res = new UPnPObjectCollectionClass();
+                UPnPObjectCollectionClass objects = new UPnPObjectCollectionClass();
                 Result = Helper.SanitizeDIDLLiteString(Result);
-                res.Init(Result);
+                objects.Init(Result);
 
                 // The id of the last non-item child on the first page of up to 50 is kept. An
                 // empty string means there was no container or a COM failure.
-                foreach (IUPnPObject o in res)
+                foreach (IUPnPObject o in objects)
                 {
                     if (!o.Class.Contains("object.item"))
                     {
@@ -664,23 +664,22 @@ namespace MediaController.Common
                     break;
                 }
 
-                UPnPObjectCollectionClass res = null;
+                UPnPObjectCollectionClass objects = null;
 
                 try
                 {
-                    res = new UPnPObjectCollectionClass();
-                    string CleanXMLFormatString = Helper.SanitizeDIDLLiteString(Result);
-                    res.Init(CleanXMLFormatString);
+                    objects = new UPnPObjectCollectionClass();
+                    objects.Init(Helper.SanitizeDIDLLiteString(Result));
                 }
                 catch (COMException)
                 {
                     break;
                 }
 
-                if (res == null)
+                if (objects == null)
                     break;
 
-                foreach (IUPnPObject o in res)
+                foreach (IUPnPObject o in objects)
                 {
                     if (o.Class.Contains("object.item") == true)
                     {
@@ -769,10 +768,10 @@ namespace MediaController.Common
                 return string.Empty;
             }
 
-            UPnPObjectCollectionClass res = new UPnPObjectCollectionClass();
-            res.Init(Helper.SanitizeDIDLLiteString(Result));
+            UPnPObjectCollectionClass objects = new UPnPObjectCollectionClass();
+            objects.Init(Helper.SanitizeDIDLLiteString(Result));
 
-            foreach (IUPnPObject o in res)
+            foreach (IUPnPObject o in objects)
             {
                 // This recurses up through the parents until the parent id is "-1", joining titles
                 // with "/". At the root the server name is prepended to an empty name, so the root
