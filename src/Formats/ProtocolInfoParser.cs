@@ -12,14 +12,14 @@ namespace MediaController.Formats
         /// </summary>
         public static List<ProtocolInfo> GetProtocolInfos(string data)
         {
-            List<ProtocolInfo> additionalInfo = new List<ProtocolInfo>();
+            List<ProtocolInfo> protocolInfos = new List<ProtocolInfo>();
 
             foreach (string protocolInfo in data.Split(new char[] { ','}))
             {
-                additionalInfo.Add(new ProtocolInfo(protocolInfo));
+                protocolInfos.Add(new ProtocolInfo(protocolInfo));
             }
 
-            return additionalInfo;
+            return protocolInfos;
         }
     }
 }
