@@ -141,8 +141,7 @@ namespace MediaController.Formats
             }
 
             // The order of matches decides the result, since no further ranking happens.
-            Resolution selectedResolution = matches[0];
-            return selectedResolution;
+            return matches[0];
         }    
 
     }
