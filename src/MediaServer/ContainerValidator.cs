@@ -123,18 +123,18 @@ namespace MediaController.MediaServer
             }
         }
 
-        private bool GetBoolVal(XmlReader reader, string id)
+        private bool GetBoolVal(XmlReader reader, string attributeName)
         {
             bool val;
             // A missing or unparsable attribute reads as false.
-            if (Boolean.TryParse(GetStringVal(reader, id), out val))
+            if (Boolean.TryParse(GetStringVal(reader, attributeName), out val))
                 return val;
             return false;
         }
 
-        private string GetStringVal(XmlReader reader, string id)
+        private string GetStringVal(XmlReader reader, string attributeName)
         {
-            string val = reader.GetAttribute(id);
+            string val = reader.GetAttribute(attributeName);
             // A missing attribute becomes an empty string, so ID is never null and the Equals
             // calls below cannot throw on it.
             if (val == null)
