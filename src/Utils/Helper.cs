@@ -162,7 +162,7 @@ namespace MediaController.Utils
         {
             if
                 (
-                    ( ( DependencyObject )element ).GetType() != type
+                    element.GetType() != type
                 )
             {
                 if
