@@ -67,9 +67,7 @@ namespace MediaController.Common
         /// </summary>
         public static string GetSoundPath(SOUND_EFFECT sound)
         {
-            int index = (int)sound;
-            string path = System.Windows.Forms.Application.StartupPath + @"\sound\" + SOUND_FILE_NAME[index];
-            return path;
+            return System.Windows.Forms.Application.StartupPath + @"\sound\" + SOUND_FILE_NAME[(int)sound];
         }
 
         /// <summary>
