@@ -112,8 +112,7 @@ namespace MediaController.MediaServer {
             // Later calls reuse it, even if InternalDevice has changed since.
             if (ContentDirectory != null) return ContentDirectory;
 
-            ContentDirectoryClass contentDirectory = null;
-            contentDirectory = new ContentDirectoryClass();
+            ContentDirectoryClass contentDirectory = new ContentDirectoryClass();
             contentDirectory.Init(this.InternalDevice);
 
             return this.ContentDirectory = contentDirectory;
