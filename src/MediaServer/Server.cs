@@ -13,11 +13,6 @@ namespace MediaController.MediaServer {
         /// </summary>
         private bool disposed = false;
         private IServerManager _serverManger = null;
-        /// <summary>
-        /// logger and Logger both refer to FileLogger.Instance, so it does not matter which one is
-        /// used.
-        /// </summary>
-        private ILog logger = FileLogger.Instance;
         private ILog Logger = FileLogger.Instance;
 
 
@@ -393,7 +388,7 @@ namespace MediaController.MediaServer {
                         return true;
                 }
             } catch (Exception ex) {
-                logger.Log(LogLevel.CRITICAL, "Failed to resolve IsLocal", ex);
+                Logger.Log(LogLevel.CRITICAL, "Failed to resolve IsLocal", ex);
                 return false;
             }
 
