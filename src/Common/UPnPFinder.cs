@@ -107,8 +107,7 @@ namespace MediaController.Common
 
                 // FindByType blocks until the search finishes, so avoid calling this on the UI
                 // thread.
-                UPNPLib.UPnPDevices devices = m_deviceFinder.FindByType(type,0);
-                return devices;
+                return m_deviceFinder.FindByType(type,0);
             }
             catch (System.SystemException)
             {
