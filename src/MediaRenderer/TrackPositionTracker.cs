@@ -62,27 +62,27 @@ namespace MediaController.MediaRenderer
 		/// </summary>
 		private Renderer FindByUDN(string udn)
 		{
-			UPnPFinder uPnPFinder = new UPnPFinder();
-			UPnPDevice uPnPDevice = uPnPFinder.FindByUDN(udn);
-			if (uPnPDevice == null)
+			UPnPFinder finder = new UPnPFinder();
+			UPnPDevice device = finder.FindByUDN(udn);
+			if (device == null)
 			{
 				return null;
 			}
-			UPNPAVTOOLKITlib.IUPnPDevice iUPnPDevice = (object)uPnPDevice as UPNPAVTOOLKITlib.IUPnPDevice;
-			if (iUPnPDevice == null)
+			UPNPAVTOOLKITlib.IUPnPDevice avDevice = device as UPNPAVTOOLKITlib.IUPnPDevice;
+			if (avDevice == null)
 			{
 				return null;
 			}
 			return new Renderer
 			{
-				InternalDevice = iUPnPDevice,
-				UniqueDeviceName = iUPnPDevice.UniqueDeviceName,
-				Name = iUPnPDevice.FriendlyName,
-				Description = iUPnPDevice.ModelName,
-				Manufacturer = iUPnPDevice.ManufacturerName,
-				ModelName = iUPnPDevice.ModelName,
-				ModelNumber = iUPnPDevice.ModelNumber,
-				DeviceIPAddress = Helper.GetDeviceIPAddress(iUPnPDevice)
+				InternalDevice = avDevice,
+				UniqueDeviceName = avDevice.UniqueDeviceName,
+				Name = avDevice.FriendlyName,
+				Description = avDevice.ModelName,
+				Manufacturer = avDevice.ManufacturerName,
+				ModelName = avDevice.ModelName,
+				ModelNumber = avDevice.ModelNumber,
+				DeviceIPAddress = Helper.GetDeviceIPAddress(avDevice)
 			};
 		}
 
