@@ -95,9 +95,9 @@ namespace MediaController.MediaRenderer
 					// The objects made by the field initializers are used, not replaced.
 					this.connectionManager = this.connectionManager ?? new AVConnectionManagerClass();
 					this.rendererClass = this.rendererClass ?? new RenderingControlClass();
-					AVTransportClass aVTransportClass = new AVTransportClass();
-					this.transport = new TransportHelper(aVTransportClass);
-					this.connectionManager.Init(renderer.InternalDevice, server.InternalDevice, aVTransportClass, this.rendererClass);
+					AVTransportClass transportClass = new AVTransportClass();
+					this.transport = new TransportHelper(transportClass);
+					this.connectionManager.Init(renderer.InternalDevice, server.InternalDevice, transportClass, this.rendererClass);
 					this.isInit = true;
 				}
 			}
@@ -133,11 +133,11 @@ namespace MediaController.MediaRenderer
 					{
 						this.connectionManager = new AVConnectionManagerClass();
 						this.rendererClass = new RenderingControlClass();
-						AVTransportClass aVTransportClass = new AVTransportClass();
-						this.transport = new TransportHelper(aVTransportClass);
+						AVTransportClass transportClass = new AVTransportClass();
+						this.transport = new TransportHelper(transportClass);
 						try
 						{
-							this.connectionManager.Init(renderer.InternalDevice, server.InternalDevice, aVTransportClass, this.rendererClass);
+							this.connectionManager.Init(renderer.InternalDevice, server.InternalDevice, transportClass, this.rendererClass);
 						}
 						catch
 						{
@@ -173,15 +173,15 @@ namespace MediaController.MediaRenderer
 			{
 				if (!this.disposed)
 				{
-					string text = "";
-					string text2 = "";
-					string text3 = "";
+					string transportState = "";
+					string transportStatus = "";
+					string currentSpeed = "";
 					try
 					{
-						this.transport.GetTransportInfo((uint)this.transportInstanceId, ref text, ref text2, ref text3);
+						this.transport.GetTransportInfo((uint)this.transportInstanceId, ref transportState, ref transportStatus, ref currentSpeed);
 						// Upper-cased so the comparisons in GetCurrentState match regardless of
 						// the renderer's casing.
-						this.currentState = text.ToUpperInvariant();
+						this.currentState = transportState.ToUpperInvariant();
 						return;
 					}
 					catch (StandardErrorException)
@@ -242,14 +242,14 @@ namespace MediaController.MediaRenderer
 
 		public PlayListItemPosition GetCurrentTrackPosition(PlayListItem item)
 		{
-			uint num = 0u;
-			string text = "";
-			string text2 = "";
-			string text3 = "";
-			string text4 = "";
-			string text5 = "";
-			int num2 = 0;
-			int num3 = 0;
+			uint track = 0u;
+			string trackMetaData = "";
+			string trackDuration = "";
+			string trackURI = "";
+			string relTime = "";
+			string absTime = "";
+			int absCount = 0;
+			int relCount = 0;
 			if (!this.isInit)
 			{
 				this.Init(this._renderer, item.LibraryContainer.Server);
@@ -263,15 +263,15 @@ namespace MediaController.MediaRenderer
 				// times.
 				if (currentState == PlayState.Play || currentState == PlayState.Pause)
 				{
-					this.transport.GetPositionInfo((uint)this.transportInstanceId, ref num, ref text2, ref text, ref text3, ref text4, ref text5, ref num3, ref num2);
-					TimeSpan timeSpan = TimeSpan.Parse(text2);
+					this.transport.GetPositionInfo((uint)this.transportInstanceId, ref track, ref trackDuration, ref trackMetaData, ref trackURI, ref relTime, ref absTime, ref relCount, ref absCount);
+					TimeSpan trackLength = TimeSpan.Parse(trackDuration);
 					// A zero duration, for example "0:00:00", falls back to the stored track
 					// duration.
-					if (timeSpan.TotalSeconds == 0.0)
+					if (trackLength.TotalSeconds == 0.0)
 					{
-						timeSpan = this.currentTrackDuration;
+						trackLength = this.currentTrackDuration;
 					}
-					return new PlayListItemPosition(timeSpan, TimeSpan.Parse(text4));
+					return new PlayListItemPosition(trackLength, TimeSpan.Parse(relTime));
 				}
 			}
 			catch (SystemException)
