@@ -204,40 +204,32 @@ namespace MediaController.MediaRenderer
 
 		internal PlayState GetCurrentState()
 		{
-			PlayState result;
 			this.GetStateFromRenderer();
-			string text;
-			if ((text = this.currentState) != null)
+			if (this.currentState != null)
 			{
-				if (text == "PLAYING")
+				if (this.currentState == "PLAYING")
 				{
-					result = PlayState.Play;
-					return result;
+					return PlayState.Play;
 				}
-				if (text == "PAUSED_PLAYBACK")
+				if (this.currentState == "PAUSED_PLAYBACK")
 				{
-					result = PlayState.Pause;
-					return result;
+					return PlayState.Pause;
 				}
-				if (text == "STOPPED")
+				if (this.currentState == "STOPPED")
 				{
-					result = PlayState.Stopped;
-					return result;
+					return PlayState.Stopped;
 				}
-				if (text == "TRANSITIONING")
+				if (this.currentState == "TRANSITIONING")
 				{
-					result = PlayState.Transitioning;
-					return result;
+					return PlayState.Transitioning;
 				}
-				if (text == "NO_MEDIA_PRESENT")
+				if (this.currentState == "NO_MEDIA_PRESENT")
 				{
-					result = PlayState.NoMediaPresent;
-					return result;
+					return PlayState.NoMediaPresent;
 				}
 			}
 			// Any unlisted or null state string maps to UnKnown.
-			result = PlayState.UnKnown;
-			return result;
+			return PlayState.UnKnown;
 		}
 
 		public PlayListItemPosition GetCurrentTrackPosition(PlayListItem item)
