@@ -157,10 +157,10 @@ namespace MediaController.MediaRenderer
         public PlayListItemPosition GetCurrentTrackPosition(PlayListItem item)
         {
             uint track = 0; 
-            int relTime = 0; 
+            int absCount = 0; 
             int relCount = 0;
-            string currentURI = "";
-            string currentURIMetadata = "";
+            string trackMetaData = "";
+            string trackURI = "";
             string trackDuration = "";
             string trackRelativeTime = "";
             string trackAbsoulateTime = "";
@@ -172,7 +172,7 @@ namespace MediaController.MediaRenderer
                     if (state == PlayState.Play || state == PlayState.Pause)
                     {
                         /*RelCount and AbsCount are relative to object start (which may be movement oriented) and not the timeline itself */
-                        transport.GetPositionInfo((uint)this.transportInstanceId, ref track, ref trackDuration, ref currentURI, ref currentURIMetadata, ref trackRelativeTime, ref trackAbsoulateTime, ref relCount, ref relTime);
+                        transport.GetPositionInfo((uint)this.transportInstanceId, ref track, ref trackDuration, ref trackMetaData, ref trackURI, ref trackRelativeTime, ref trackAbsoulateTime, ref relCount, ref absCount);
                         // Durations come as H:MM:SS, e.g. "0:03:25" is 3 min 25 s. A string
                         // TimeSpan.Parse rejects throws FormatException, a SystemException, so the
                         // method logs and returns zero/zero.
@@ -664,8 +664,8 @@ namespace MediaController.MediaRenderer
                 try
                 {
                     uint numTracks = 0;
-                    string trackDuration = "", mediaDuration = "", recordMedium = "", writeStatus = "", currentURI = "", currentURIMetadata = "", nextURI = "", nextURIMetadata = "";
-                    this.transport.GetMediaInfo((uint)this.transportInstanceId, ref numTracks, ref mediaDuration, ref currentURI, ref currentURIMetadata, ref nextURI, ref nextURIMetadata, ref recordMedium, ref writeStatus, ref trackDuration);
+                    string writeStatus = "", mediaDuration = "", playMedium = "", recordMedium = "", currentURI = "", currentURIMetadata = "", nextURI = "", nextURIMetadata = "";
+                    this.transport.GetMediaInfo((uint)this.transportInstanceId, ref numTracks, ref mediaDuration, ref currentURI, ref currentURIMetadata, ref nextURI, ref nextURIMetadata, ref playMedium, ref recordMedium, ref writeStatus);
                     if (TimeSpan.Parse(mediaDuration).TotalSeconds == 0)
                         return false;
 
