@@ -305,7 +305,7 @@ namespace MediaController.MediaRenderer
                         // Stops further callbacks before disposing. A callback already posted to
                         // the dispatcher can still run, and it checks _timer for null before
                         // re-arming.
-                        _timer.Change(-1, -1);
+                        _timer.Change(Timeout.Infinite, Timeout.Infinite);
                         _timer.Dispose();
                         _timer = null;
                     }
@@ -612,7 +612,7 @@ namespace MediaController.MediaRenderer
                     if(_timer != null) {
                         // Don't talk to the RendererState
                         // while we're still busy processing
-                        _timer.Change(-1, Timeout.Infinite);
+                        _timer.Change(Timeout.Infinite, Timeout.Infinite);
                     }
 
                     try
