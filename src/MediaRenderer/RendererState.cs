@@ -962,25 +962,25 @@ namespace MediaController.MediaRenderer
 
                     // The startup default is the saved setting's entry, "None" (0) until the user
                     // picks another. It is applied only if nothing has set currentTimeout yet.
-                    int tempInt = UserSettings.Instance.SlideShowTimeout;
-                    TimeoutItem tempTimeout = null;
+                    int savedTimeout = UserSettings.Instance.SlideShowTimeout;
+                    TimeoutItem defaultTimeout = null;
                     foreach (var timeout in timeoutlist)
                     {
                         TimeoutItem timeoutItem = new TimeoutItem { duration = timeout };
                         _dictTimeout.Add(timeoutItem, timeoutItem.text);
 
                         // If setting data same with constants list default value at boot time
-                        if (timeoutItem.duration == tempInt)
+                        if (timeoutItem.duration == savedTimeout)
                         {
-                            tempTimeout = timeoutItem;
+                            defaultTimeout = timeoutItem;
                         }
                     }
 
                     updateUIEvent(RendererUIChangedPoint.Property);
 
-                    if (tempTimeout != null && currentTimeout == null)
+                    if (defaultTimeout != null && currentTimeout == null)
                     {
-                        currentTimeout = tempTimeout;
+                        currentTimeout = defaultTimeout;
                     }
                 }
 
