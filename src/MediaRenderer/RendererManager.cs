@@ -98,7 +98,7 @@ namespace MediaController.MediaRenderer
         {
             // The finder's device object is used through two interop interfaces: UPNPLib here and
             // the AV toolkit type for the renderer.
-            IUPnPDevice upnpDevice = (IUPnPDevice)pDevice;
+            IUPnPDevice upnpDevice = pDevice;
 
             try
             {   
