@@ -17,7 +17,7 @@ namespace MediaController.ViewModels
         private double _lastVolume;
         private RendererViewModel rendererVM;
         private MediaController.MediaRenderer.Renderer renderer;
-        private RendererControlViewModelBase.UpdateUIEventHandler ct;
+        private RendererControlViewModelBase.UpdateUIEventHandler updateUIEvent;
         private double _volume;
         private bool? _supportsSetVolume = new bool?();
         private bool _canDoMute = true;
@@ -43,7 +43,7 @@ namespace MediaController.ViewModels
         }
 
         /// <summary>
-        /// Subscribers are kept in ct, which the handlers below invoke. Add and remove are
+        /// Subscribers are kept in updateUIEvent, which the handlers below invoke. Add and remove are
         /// synchronized on this instance.
         /// </summary>
         public override event RendererControlViewModelBase.UpdateUIEventHandler UpdateUIEvent
@@ -51,12 +51,12 @@ namespace MediaController.ViewModels
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                this.ct += value;
+                this.updateUIEvent += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                this.ct -= value;
+                this.updateUIEvent -= value;
             }
         }
 
@@ -66,9 +66,9 @@ namespace MediaController.ViewModels
         /// </summary>
         private void rendererState_UpdateUIEvent(RendererUIChangedPoint point)
         {
-            if (this.ct != null)
+            if (this.updateUIEvent != null)
             {
-                this.ct(point);
+                this.updateUIEvent(point);
             }
         }
 
@@ -132,9 +132,9 @@ namespace MediaController.ViewModels
                     case "Volume":
                         if (!double.TryParse(value, out num)) break;
                         this._volume = num;
-                        if (this.ct != null)
+                        if (this.updateUIEvent != null)
                         {
-                            this.ct(RendererUIChangedPoint.Volume);
+                            this.updateUIEvent(RendererUIChangedPoint.Volume);
                         }
                         return;
                     case "TransportStatus":
@@ -637,9 +637,9 @@ namespace MediaController.ViewModels
                 {
                     this._volume = this.GetVolume();
                 }
-                if (this.ct != null)
+                if (this.updateUIEvent != null)
                 {
-                    this.ct(RendererUIChangedPoint.Volume);
+                    this.updateUIEvent(RendererUIChangedPoint.Volume);
                 }
             }
         }
@@ -756,9 +756,9 @@ namespace MediaController.ViewModels
                     this.Volume = 0.0;
                 }
 
-                if (this.ct != null)
+                if (this.updateUIEvent != null)
                 {
-                    this.ct(RendererUIChangedPoint.Volume);
+                    this.updateUIEvent(RendererUIChangedPoint.Volume);
                 }
             }
         }
@@ -779,9 +779,9 @@ namespace MediaController.ViewModels
         {
             if ((this.renderer != null) && this.renderer.SetMute(fMute))
             {
-                if (this.ct != null)
+                if (this.updateUIEvent != null)
                 {
-                    this.ct(RendererUIChangedPoint.Volume);
+                    this.updateUIEvent(RendererUIChangedPoint.Volume);
                 }
                 return true;
             }
@@ -828,9 +828,9 @@ namespace MediaController.ViewModels
             {
                 this.Stop();
                 base.rendererState.CurrentState = PlayState.Stopped;
-                if (this.ct != null)
+                if (this.updateUIEvent != null)
                 {
-                    this.ct(RendererUIChangedPoint.PlayState);
+                    this.updateUIEvent(RendererUIChangedPoint.PlayState);
                 }
             }
         }
