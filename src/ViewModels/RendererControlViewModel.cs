@@ -123,15 +123,15 @@ namespace MediaController.ViewModels
             }
             else
             {
-                double num;
+                double volume;
 
                 // Only "Volume" has an effect. A value that does not parse as a double is dropped
                 // without a notification.
                 switch (message)
                 {
                     case "Volume":
-                        if (!double.TryParse(value, out num)) break;
-                        this._volume = num;
+                        if (!double.TryParse(value, out volume)) break;
+                        this._volume = volume;
                         if (this.updateUIEvent != null)
                         {
                             this.updateUIEvent(RendererUIChangedPoint.Volume);
@@ -450,8 +450,8 @@ namespace MediaController.ViewModels
                 {
                     for (int i = 2; i > 0; i--)
                     {
-                        ControlResult result2 = this.Play();
-                        if (result2.bSuccess)
+                        ControlResult retryResult = this.Play();
+                        if (retryResult.bSuccess)
                         {
                             if (base.rendererState.IsPictureTrack)
                             {
@@ -596,8 +596,8 @@ namespace MediaController.ViewModels
         /// </summary>
         private TimeSpan GetPositionFromDouble(double position)
         {
-            double num = base.rendererState.CurrentTrack.CurrentPosition.Duration.TotalSeconds / 100.0;
-            return TimeSpan.FromSeconds(num * position);
+            double secondsPerPercent = base.rendererState.CurrentTrack.CurrentPosition.Duration.TotalSeconds / 100.0;
+            return TimeSpan.FromSeconds(secondsPerPercent * position);
         }
 
         /// <summary>
@@ -657,8 +657,7 @@ namespace MediaController.ViewModels
             if (this.renderer == null)
                 return 50;
 
-            double num = this.renderer.GetVolume();
-            return num;
+            return this.renderer.GetVolume();
         }
 
         /// <summary>
