@@ -173,12 +173,12 @@ namespace MediaController.ViewModels
             {
                 return;
             }
-            PlayListItemViewModel deviceListViewModel = item.Content as PlayListItemViewModel;
-            if (deviceListViewModel == null)
+            PlayListItemViewModel content = item.Content as PlayListItemViewModel;
+            if (content == null)
             {
                 return;
             }
-            Jump(deviceListViewModel);
+            Jump(content);
         }
 
         /// <summary>
@@ -278,10 +278,8 @@ namespace MediaController.ViewModels
         TimeSpan GetPositionFromDouble(double position)
         {
             double total = rendererState.CurrentTrack.CurrentPosition.Duration.TotalSeconds;
-            double perSecond = total / 100;
-            TimeSpan span = TimeSpan.FromSeconds(perSecond * position);
-
-            return span;
+            double secondsPerPercent = total / 100;
+            return TimeSpan.FromSeconds(secondsPerPercent * position);
 
         }
         public override void SeekToPosition(double position)
@@ -294,8 +292,7 @@ namespace MediaController.ViewModels
             // Pictures have no timeline, so seeking them is ignored.
             if (!rendererState.IsPictureTrack)
             {
-                TimeSpan span = GetPositionFromDouble(position);
-                _localElement.Position = span;
+                _localElement.Position = GetPositionFromDouble(position);
             }
         }
 
@@ -380,8 +377,7 @@ namespace MediaController.ViewModels
                 return 50;
             }
 
-            double volume = _localElement.Volume * 100;
-            return volume;
+            return _localElement.Volume * 100;
         }
 
 
