@@ -190,13 +190,13 @@ namespace MediaController.ViewModels
                 // The flag turns true as soon as an unticked item is seen in this group and does
                 // not turn back. The group box ends up ticked only if every item in the group is
                 // ticked.
-                bool allChecked = false;
+                bool anyUnchecked = false;
                 for (int j = 0; j < (collection.Groups[i] as CollectionViewGroup).Items.Count; j++)
                 {
                     LibraryContainerViewModel item = (collection.Groups[i] as CollectionViewGroup).Items[j] as LibraryContainerViewModel;
                     if (item.IsItemChecked == false)
                     {
-                        allChecked = true;
+                        anyUnchecked = true;
                     }
 
                     StackPanel sp = (StackPanel)Helper.FindChild(listView, typeof(StackPanel));
@@ -210,7 +210,7 @@ namespace MediaController.ViewModels
                         if (collection.Groups[i] == (spItem.DataContext as CollectionViewGroup))
                         {
                             CheckBox cb = (CheckBox)Helper.FindChild(spItem, typeof(CheckBox));
-                            if (allChecked == false)
+                            if (anyUnchecked == false)
                                 cb.IsChecked = true;
                             else
                                 cb.IsChecked = false;
@@ -224,14 +224,14 @@ namespace MediaController.ViewModels
         {
             // The flag turns true if any item in the filtered view is unticked. An empty view
             // leaves it false, so the header box is ticked.
-            bool allChecked = false;
+            bool anyUnchecked = false;
             for (int i = 0; i < collection.Count; i++)
             {
                 // GetItemAt over Count covers only the items the view's filter lets through.
                 LibraryContainerViewModel item = collection.GetItemAt(i) as LibraryContainerViewModel;
                 if (item.IsItemChecked == false)
                 {
-                    allChecked = true;                    
+                    anyUnchecked = true;                    
                 }
             }
 
@@ -241,7 +241,7 @@ namespace MediaController.ViewModels
                 {
                     // Every CheckBox header in the grid is set, unlike ResetFileList, which clears
                     // only the first one.
-                    if (allChecked)
+                    if (anyUnchecked)
                         ((listView.View as GridView).Columns[i].Header as CheckBox).IsChecked = false;
                     else
                         ((listView.View as GridView).Columns[i].Header as CheckBox).IsChecked = true;
