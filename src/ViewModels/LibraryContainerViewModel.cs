@@ -370,8 +370,7 @@ namespace MediaController.ViewModels
             if (string.IsNullOrEmpty(strOrgPath))
                 return "";
 
-            var str = strOrgPath;
-            string[] folders = str.Split(splitChar);
+            string[] folders = strOrgPath.Split(splitChar);
             var len = folders.Length;
             if (len == 0)
                 return "";
@@ -380,8 +379,7 @@ namespace MediaController.ViewModels
             if (len == 2)
                 return folders[1];
 
-            string resultFolder = folders[len - 2] + "\\" + folders[len - 1];
-            return resultFolder;
+            return folders[len - 2] + "\\" + folders[len - 1];
         }
 
         public string Server
@@ -461,11 +459,11 @@ namespace MediaController.ViewModels
 
             // Requires the container and its Children to be non-null, unlike ChildrenCount, which
             // returns 0 in both cases.
-            foreach (LibraryContainer obj in _LibraryContainer.Children)
+            foreach (LibraryContainer child in _LibraryContainer.Children)
             {
                 col.Add
                     (new LibraryContainerViewModel
-                        (obj));
+                        (child));
             }
             return col;
         }
@@ -781,17 +779,17 @@ namespace MediaController.ViewModels
 
                     while (true)
                     {
-                        LibraryContainerViewModel LIBContainerLVMObject = null;
+                        LibraryContainerViewModel viewModel = null;
                         // The queue lock is held only while dequeuing, never while waiting for a
                         // download, so the Icon getter on the UI thread is not held up.
                         lock (pendingImageUpdates)
                         {
                             if (pendingImageUpdates.Count == 0) break;
-                            var x = pendingImageUpdates.Dequeue();
+                            var request = pendingImageUpdates.Dequeue();
 
                             // Skips requests whose view model has already been collected.
-                            LIBContainerLVMObject = x.Target;
-                            if (LIBContainerLVMObject == null)
+                            viewModel = request.Target;
+                            if (viewModel == null)
                             {
                                 continue;
                             }
@@ -799,7 +797,7 @@ namespace MediaController.ViewModels
 
 
                         // Requests for items without an ArtUri are dropped here.
-                        if (!string.IsNullOrEmpty(LIBContainerLVMObject._LibraryContainer.ArtUri))
+                        if (!string.IsNullOrEmpty(viewModel._LibraryContainer.ArtUri))
                         {
                             // Blocks this loop until the previous download reports completion or
                             // failure. The auto-reset event admits exactly one new download thread
@@ -811,7 +809,7 @@ namespace MediaController.ViewModels
                             {
                                 Priority = ThreadPriority.Lowest
                             }
-                                .Start(LIBContainerLVMObject);
+                                .Start(viewModel);
                         }
                     }
                 }
