@@ -70,7 +70,7 @@ namespace MediaController.ViewModels
                 if (disposing && this._displayTimeout != null)
                 {
                     // Stops the timer before disposing it, so no further callback is queued.
-                    this._displayTimeout.Change(-1, -1);
+                    this._displayTimeout.Change(Timeout.Infinite, Timeout.Infinite);
                     this._displayTimeout.Dispose();
                     this._displayTimeout = null;
                 }
