@@ -141,10 +141,7 @@ namespace MediaController.ViewModels
             }
             else
             {
-                string strNotConnected = 
-                    LocalizeResourceManager.GetString("STR_NOT_CONNECTED");
-
-                this.Status = strNotConnected;
+                this.Status = LocalizeResourceManager.GetString("STR_NOT_CONNECTED");
             }
         }
 
