@@ -17,7 +17,7 @@ namespace MediaController.ViewModels
         private double _lastVolume;
         private RendererViewModel rendererVM;
         private MediaController.MediaRenderer.Renderer renderer;
-        private RendererControlViewModelBase.UpdateUIEventHandler ct;
+        private RendererControlViewModelBase.UpdateUIEventHandler updateUIEvent;
         private double _volume;
         private bool? _supportsSetVolume = new bool?();
         private bool _canDoMute = true;
@@ -43,7 +43,7 @@ namespace MediaController.ViewModels
         }
 
         /// <summary>
-        /// Subscribers are kept in ct, which the handlers below invoke. Add and remove are
+        /// Subscribers are kept in updateUIEvent, which the handlers below invoke. Add and remove are
         /// synchronized on this instance.
         /// </summary>
         public override event RendererControlViewModelBase.UpdateUIEventHandler UpdateUIEvent
@@ -51,12 +51,12 @@ namespace MediaController.ViewModels
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                this.ct += value;
+                this.updateUIEvent += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                this.ct -= value;
+                this.updateUIEvent -= value;
             }
         }
 
@@ -66,9 +66,9 @@ namespace MediaController.ViewModels
         /// </summary>
         private void rendererState_UpdateUIEvent(RendererUIChangedPoint point)
         {
-            if (this.ct != null)
+            if (this.updateUIEvent != null)
             {
-                this.ct(point);
+                this.updateUIEvent(point);
             }
         }
 
@@ -123,18 +123,18 @@ namespace MediaController.ViewModels
             }
             else
             {
-                double num;
+                double volume;
 
                 // Only "Volume" has an effect. A value that does not parse as a double is dropped
                 // without a notification.
                 switch (message)
                 {
                     case "Volume":
-                        if (!double.TryParse(value, out num)) break;
-                        this._volume = num;
-                        if (this.ct != null)
+                        if (!double.TryParse(value, out volume)) break;
+                        this._volume = volume;
+                        if (this.updateUIEvent != null)
                         {
-                            this.ct(RendererUIChangedPoint.Volume);
+                            this.updateUIEvent(RendererUIChangedPoint.Volume);
                         }
                         return;
                     case "TransportStatus":
@@ -450,8 +450,8 @@ namespace MediaController.ViewModels
                 {
                     for (int i = 2; i > 0; i--)
                     {
-                        ControlResult result2 = this.Play();
-                        if (result2.bSuccess)
+                        ControlResult retryResult = this.Play();
+                        if (retryResult.bSuccess)
                         {
                             if (base.rendererState.IsPictureTrack)
                             {
@@ -596,8 +596,8 @@ namespace MediaController.ViewModels
         /// </summary>
         private TimeSpan GetPositionFromDouble(double position)
         {
-            double num = base.rendererState.CurrentTrack.CurrentPosition.Duration.TotalSeconds / 100.0;
-            return TimeSpan.FromSeconds(num * position);
+            double secondsPerPercent = base.rendererState.CurrentTrack.CurrentPosition.Duration.TotalSeconds / 100.0;
+            return TimeSpan.FromSeconds(secondsPerPercent * position);
         }
 
         /// <summary>
@@ -637,9 +637,9 @@ namespace MediaController.ViewModels
                 {
                     this._volume = this.GetVolume();
                 }
-                if (this.ct != null)
+                if (this.updateUIEvent != null)
                 {
-                    this.ct(RendererUIChangedPoint.Volume);
+                    this.updateUIEvent(RendererUIChangedPoint.Volume);
                 }
             }
         }
@@ -657,8 +657,7 @@ namespace MediaController.ViewModels
             if (this.renderer == null)
                 return 50;
 
-            double num = this.renderer.GetVolume();
-            return num;
+            return this.renderer.GetVolume();
         }
 
         /// <summary>
@@ -756,9 +755,9 @@ namespace MediaController.ViewModels
                     this.Volume = 0.0;
                 }
 
-                if (this.ct != null)
+                if (this.updateUIEvent != null)
                 {
-                    this.ct(RendererUIChangedPoint.Volume);
+                    this.updateUIEvent(RendererUIChangedPoint.Volume);
                 }
             }
         }
@@ -779,9 +778,9 @@ namespace MediaController.ViewModels
         {
             if ((this.renderer != null) && this.renderer.SetMute(fMute))
             {
-                if (this.ct != null)
+                if (this.updateUIEvent != null)
                 {
-                    this.ct(RendererUIChangedPoint.Volume);
+                    this.updateUIEvent(RendererUIChangedPoint.Volume);
                 }
                 return true;
             }
@@ -828,9 +827,9 @@ namespace MediaController.ViewModels
             {
                 this.Stop();
                 base.rendererState.CurrentState = PlayState.Stopped;
-                if (this.ct != null)
+                if (this.updateUIEvent != null)
                 {
-                    this.ct(RendererUIChangedPoint.PlayState);
+                    this.updateUIEvent(RendererUIChangedPoint.PlayState);
                 }
             }
         }
