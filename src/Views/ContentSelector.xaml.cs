@@ -208,11 +208,11 @@ namespace MediaController.Views
             GeneralTransform gf = null;
             // Coordinates are taken relative to the main window because the target centre below
             // uses the main window's width.
-            gf = fe.TransformToVisual(Application.Current.MainWindow as Window);
+            gf = fe.TransformToVisual(Application.Current.MainWindow);
 
             Point ptControl = gf.Transform(new Point(0, 0));
 
-            SelectAnimationEventArgs args1 = new SelectAnimationEventArgs(SelectAnimationAdoner.SelectedEvent);
+            SelectAnimationEventArgs args = new SelectAnimationEventArgs(SelectAnimationAdoner.SelectedEvent);
 
             // nXPos is the horizontal shift that centres the element in the main window. Example:
             // window width 1200, element at X=100 and width 200 gives 600 - 100 - 100 = 400.
@@ -222,15 +222,15 @@ namespace MediaController.Views
 
             nXPos -= (fe.ActualWidth / 2);
 
-            args1.nXPosition = nXPos;
+            args.nXPosition = nXPos;
             // nOffSetY shifts the vertical target for each kind of button. Negative values end
             // higher, positive values lower.
-            args1.nYPosition = ptControl.Y + nOffSetY;
+            args.nYPosition = ptControl.Y + nOffSetY;
 
 
             // Raising the event starts adoner_SelectedAnimation through the handler hooked above.
             // The adorner must already be in the layer so its grid can animate.
-            adoner.RaiseEvent(args1);
+            adoner.RaiseEvent(args);
         }
 
         void ui_expSharedStorage_Click(object sender, RoutedEventArgs e)
@@ -429,7 +429,7 @@ namespace MediaController.Views
                 }
 
 
-        StackPanel spFolderOld = (StackPanel)Helper.FindChild(newLV, typeof(StackPanel));
+        StackPanel spGroups = (StackPanel)Helper.FindChild(newLV, typeof(StackPanel));
 
                 oldLV.Visibility = Visibility.Visible;
                 // The new list stays hidden and parked 1500 px down until the old list has
@@ -479,10 +479,10 @@ namespace MediaController.Views
                 else
                     fe.Visibility = Visibility.Hidden;
             }
-            ListView spFolderOld = GetCurrentListView();
+            ListView currentListView = GetCurrentListView();
             // The base margin is set to the animation's end value, so nothing jumps when the Stop
             // fill releases the animation.
-            spFolderOld.Margin = new Thickness(20, 20, 20, 20);
+            currentListView.Margin = new Thickness(20, 20, 20, 20);
         }
 
         void ui_btnPlayNow_Click(object sender, RoutedEventArgs e)
@@ -499,13 +499,13 @@ namespace MediaController.Views
             ListView currentListView = GetCurrentListView();
             // The first StackPanel in the list view is taken as the panel that holds the
             // GroupItems. Non-grouped views return null here.
-            StackPanel spFolderOld = (StackPanel)Helper.FindChild(currentListView, typeof(StackPanel));
-            if (spFolderOld == null)
+            StackPanel spGroups = (StackPanel)Helper.FindChild(currentListView, typeof(StackPanel));
+            if (spGroups == null)
             {
                 return;
             }
             Expander exp;
-            foreach (GroupItem o in spFolderOld.Children)
+            foreach (GroupItem o in spGroups.Children)
             {
                 // Every GroupItem's template is taken to contain an Expander.
                 exp = (Expander)Helper.FindChild(o, typeof(Expander));
@@ -518,13 +518,13 @@ namespace MediaController.Views
             if (!IsExpandableListView())
                 return;
             ListView currentListView = GetCurrentListView();
-            StackPanel spFolderOld = (StackPanel)Helper.FindChild(currentListView, typeof(StackPanel));
-            if (spFolderOld == null)
+            StackPanel spGroups = (StackPanel)Helper.FindChild(currentListView, typeof(StackPanel));
+            if (spGroups == null)
             {
                 return;
             }
             Expander exp;
-            foreach (GroupItem o in spFolderOld.Children)
+            foreach (GroupItem o in spGroups.Children)
             {
                 exp = (Expander)Helper.FindChild(o, typeof(Expander));
                 
@@ -545,21 +545,21 @@ namespace MediaController.Views
         {
             DefineClass.PlaySoundEffect(MediaController.Common.SOUND_EFFECT.APPMODE_GROW_DOWN);
             (((Application.Current.MainWindow as PeakMain))).currentState=MAINWINDOWSTATE.DEVICESELECTOR;
-            StackPanel spFolderOld = (StackPanel)Helper.FindChild(GetCurrentListView(), typeof(StackPanel));
-            if (spFolderOld != null)
+            StackPanel spGroups = (StackPanel)Helper.FindChild(GetCurrentListView(), typeof(StackPanel));
+            if (spGroups != null)
             {
                 // At most the first 15 groups are animated, so a long list does not start hundreds
                 // of clocks.
                 int maxCount = 15;
-                if (spFolderOld.Children.Count == 0)
+                if (spGroups.Children.Count == 0)
                 {
                     // With no groups there is nothing to animate, so the control is hidden
                     // straight away.
                     TKeyFrames_Completed(null, null);
                     return;
                 }
-                if (spFolderOld.Children.Count < maxCount)
-                    maxCount = spFolderOld.Children.Count;
+                if (spGroups.Children.Count < maxCount)
+                    maxCount = spGroups.Children.Count;
                 for (int t = maxCount-1; t >= 0; t--)
                 {
                     ThicknessAnimationUsingKeyFrames thicknessKeyFrame = new ThicknessAnimationUsingKeyFrames();
@@ -574,7 +574,7 @@ namespace MediaController.Views
                     else
                         moveThicknessKeyFrames = new SplineThicknessKeyFrame(new Thickness(0, 0, 0, 20), TimeSpan.FromSeconds(0.5));
                     thicknessKeyFrame.KeyFrames.Add(moveThicknessKeyFrames);
-                    spFolderOld.Children[t].BeginAnimation(GroupItem.MarginProperty, thicknessKeyFrame);
+                    spGroups.Children[t].BeginAnimation(GroupItem.MarginProperty, thicknessKeyFrame);
                 }
             }
             else
@@ -742,7 +742,7 @@ namespace MediaController.Views
 
         #region get newlistview
 
-        public ListView GetCurrentViewMode()
+        public ListView GetNewListView()
         {
             CURRENTVIEWMODE curNewView = (this.DataContext as ContentSelectorViewModel).currentViewMode;
             switch (curNewView)
@@ -785,8 +785,8 @@ namespace MediaController.Views
 
         public ListView GetOldListView()
         {
-            CURRENTVIEWMODE curNewView = (this.DataContext as ContentSelectorViewModel).oldViewMode;
-            switch (curNewView)
+            CURRENTVIEWMODE curOldView = (this.DataContext as ContentSelectorViewModel).oldViewMode;
+            switch (curOldView)
             {
                 case CURRENTVIEWMODE.MOVIEFOLDER:
                     return lvContents_Moviefolder;
