@@ -631,38 +631,38 @@ namespace MediaController.Views.DeviceControl
         /// </summary>
         public static void OniOrderChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
-            DeviceControl newObj = obj as DeviceControl;
-            if (newObj == null) return;
+            DeviceControl deviceControl = obj as DeviceControl;
+            if (deviceControl == null) return;
 
-            if(newObj.iOrder == iCenterRenderer)
-                ((newObj).DataContext as RendererViewModel).IsCenter = (newObj).isCenter = true;
+            if(deviceControl.iOrder == iCenterRenderer)
+                (deviceControl.DataContext as RendererViewModel).IsCenter = deviceControl.isCenter = true;
             else
-                ((newObj).DataContext as RendererViewModel).IsCenter = (newObj).isCenter = false;
+                (deviceControl.DataContext as RendererViewModel).IsCenter = deviceControl.isCenter = false;
             
-            int nResult = (int)args.NewValue;
+            int newOrder = (int)args.NewValue;
 
             string strStbName = null;
-            if (nResult == iCenterRenderer)
+            if (newOrder == iCenterRenderer)
             {
                 strStbName = "stbToCenter";
-                stb = ((obj as DeviceControl).FindResource(strStbName) as Storyboard);
+                stb = (deviceControl.FindResource(strStbName) as Storyboard);
             }
-            else if(Math.Abs(nResult - iCenterRenderer) == 1)
+            else if(Math.Abs(newOrder - iCenterRenderer) == 1)
             {
                 strStbName = "stbToLevel1";
-                stb = ((obj as DeviceControl).FindResource(strStbName) as Storyboard);
+                stb = (deviceControl.FindResource(strStbName) as Storyboard);
             }
             else
             {
                 strStbName = "stbToLevel2";
-                stb = ((obj as DeviceControl).FindResource(strStbName) as Storyboard);
+                stb = (deviceControl.FindResource(strStbName) as Storyboard);
             }
 
             // Capture the widths before the storyboard starts. Each animation then begins from
             // wherever the columns are now, instead of jumping back to a value set in XAML.
-            GridLength curL = newObj.colLeft.Width;
-            GridLength curR = newObj.colRight.Width;
-            RendererViewModel rvm = newObj.DataContext as RendererViewModel;
+            GridLength curL = deviceControl.colLeft.Width;
+            GridLength curR = deviceControl.colRight.Width;
+            RendererViewModel rvm = deviceControl.DataContext as RendererViewModel;
 
             if (stb != null)
             {
