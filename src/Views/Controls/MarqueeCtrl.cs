@@ -201,7 +201,7 @@ namespace MediaController.Views.Controls
 
                 brush.GradientStops.Add(new GradientStop()
                 {
-                    Color = Color.FromArgb(speedRatio, 0x0, 0xff, 0x0),
+                    Color = Color.FromArgb(0xc8, 0x0, 0xff, 0x0),
                     Offset = 0.8
                 });
 
@@ -254,11 +254,11 @@ namespace MediaController.Views.Controls
             public static void OnLocationChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
             {
                 MargueeContent margue = obj as MargueeContent;
-                double value1 = (double)args.OldValue;
-                double value2 = (double)args.NewValue;
+                double oldLocation = (double)args.OldValue;
+                double newLocation = (double)args.NewValue;
                 // Old and new Location are compared, so the glow mirrors (ScaleX -1) while moving
                 // left and faces right while moving right. Equal values count as rightward.
-                if (value1 > value2)
+                if (oldLocation > newLocation)
                 {
                     ((margue.Content as ContentPresenter).RenderTransform as ScaleTransform).ScaleX = -1;
                 }
@@ -266,7 +266,7 @@ namespace MediaController.Views.Controls
                 {
                     ((margue.Content as ContentPresenter).RenderTransform as ScaleTransform).ScaleX = 1;
                 }
-                Canvas.SetLeft(margue, value2);
+                Canvas.SetLeft(margue, newLocation);
             }
         }
     }
