@@ -26,7 +26,7 @@ namespace MediaController.Views.Renderer
         private ListViewItem _dragItem = null;
         private DropAdorner _dropTargetAdorner = null;
         private DragAdorner _dragTargetAdorner = null;
-        private Point _lastPosition;
+        private Point _grabOffset;
         private int _targetIndex = -1;
         private int scrollCount;
 
@@ -88,7 +88,7 @@ namespace MediaController.Views.Renderer
 
             // Grab offset within the row; DragOver subtracts it so the ghost row keeps the same
             // spot under the cursor.
-            _lastPosition = e.GetPosition(_dragItem);
+            _grabOffset = e.GetPosition(_dragItem);
             DataObject data = new DataObject("AllShare_PlayListDragItem", _dragItem.DataContext);
 
             DragDrop.DoDragDrop(itemsCtrl, data, DragDropEffects.Move);
@@ -144,7 +144,7 @@ namespace MediaController.Views.Renderer
 
             if (_dragTargetAdorner != null)
             {
-                _dragTargetAdorner.TopOffset = dragPos.Y - _lastPosition.Y;
+                _dragTargetAdorner.TopOffset = dragPos.Y - _grabOffset.Y;
             }
 
             ListViewItem targetItem = Helper.FindParent(e.OriginalSource as DependencyObject, typeof(ListViewItem)) as ListViewItem;
@@ -155,10 +155,10 @@ namespace MediaController.Views.Renderer
 
             _targetIndex = itemsCtrl.ItemContainerGenerator.IndexFromContainer(targetItem);
 
-            Point pnt = e.GetPosition(targetItem);
+            Point posInItem = e.GetPosition(targetItem);
             // Lower half of a row means insert after it. For example, in a 20-px row at Y=15 the
             // target index becomes index+1.
-            if (pnt.Y > (targetItem.RenderSize.Height / 2))
+            if (posInItem.Y > (targetItem.RenderSize.Height / 2))
             {
                 _targetIndex++;
             }
@@ -170,12 +170,12 @@ namespace MediaController.Views.Renderer
             _dropTargetAdorner.DropTargetIndex = _targetIndex;
             _dropTargetAdorner.InvalidateVisual();
 
-            Point pnt2 = e.GetPosition(this.itemsCtrl);
+            Point posInList = e.GetPosition(this.itemsCtrl);
 
             // Auto-scroll when the pointer is within half a row of the top or bottom edge. It
             // moves one unit only after more than 3 consecutive DragOver events, to keep the
             // scrolling slow.
-            if (pnt2.Y < (_dragItem.RenderSize.Height / 2) && pnt2.Y > 0)
+            if (posInList.Y < (_dragItem.RenderSize.Height / 2) && posInList.Y > 0)
             {
                 // scroll up
                 scrollCount--;
@@ -186,8 +186,8 @@ namespace MediaController.Views.Renderer
                     scrollCount = 0;
                 }
             }
-            else if (pnt2.Y > (this.itemsCtrl.RenderSize.Height - (_dragItem.RenderSize.Height / 2)) &&
-                pnt2.Y < (this.itemsCtrl.RenderSize.Height))
+            else if (posInList.Y > (this.itemsCtrl.RenderSize.Height - (_dragItem.RenderSize.Height / 2)) &&
+                posInList.Y < (this.itemsCtrl.RenderSize.Height))
             {
                 // scroll down
                 scrollCount++;
