@@ -229,8 +229,8 @@ namespace MediaController
         {
             window.WindowStyle = WindowStyle.None;
             window.ResizeMode = ResizeMode.NoResize;
-            var hwnd = new WindowInteropHelper(window);
-            var monitor = MonitorFromWindow(hwnd.Handle, MONITOR_DEFAULTTONEAREST);
+            var interopHelper = new WindowInteropHelper(window);
+            var monitor = MonitorFromWindow(interopHelper.Handle, MONITOR_DEFAULTTONEAREST);
             var monitorInfo =  new MONITORINFOEX();
             // cbSize must be set before the call, because GetMonitorInfo reads it to decide which
             // structure it was given.
@@ -238,7 +238,7 @@ namespace MediaController
 
             GetMonitorInfo(new HandleRef(window, monitor), monitorInfo);
 
-            var source = HwndSource.FromHwnd(hwnd.Handle);
+            var source = HwndSource.FromHwnd(interopHelper.Handle);
             // Returning early here leaves the window borderless and not resizable, but not
             // maximized.
             if (source == null) return;
@@ -249,9 +249,9 @@ namespace MediaController
             // The monitor rectangle is in device pixels, and TransformFromDevice converts it to
             // WPF units. For example, 1920x1080 at 150% scaling becomes 1280x720. The resulting
             // size becomes the maximized window's limit.
-            var bottomRight = matrix.Transform(new Point(monitorArea.Right - monitorArea.Left, monitorArea.Bottom - monitorArea.Top));
-            window.MaxWidth = bottomRight.X;
-            window.MaxHeight = bottomRight.Y;
+            var monitorSize = matrix.Transform(new Point(monitorArea.Right - monitorArea.Left, monitorArea.Bottom - monitorArea.Top));
+            window.MaxWidth = monitorSize.X;
+            window.MaxHeight = monitorSize.Y;
             window.WindowState =  WindowState.Maximized;
         }
 
