@@ -15,9 +15,9 @@ namespace MediaController.ViewUtils
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            TimeSpan result = (TimeSpan)value;
+            TimeSpan duration = (TimeSpan)value;
             // TimeSpan.MinValue stands for an unknown duration and is shown as zero.
-            if (result == TimeSpan.MinValue)
+            if (duration == TimeSpan.MinValue)
             {
                 return "00:00:00";
             }
@@ -25,7 +25,7 @@ namespace MediaController.ViewUtils
             // The standard form (for example "00:03:25.1230000"); FormatResult then drops the
             // fraction. (Since .NET 4 a custom format such as "mm:ss" with an unescaped colon
             // throws FormatException.)
-            return FormatResult(result.ToString());
+            return FormatResult(duration.ToString());
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
