@@ -678,7 +678,7 @@ namespace MediaController.Views
 
             this.ArrangeRenderer();
             
-            this.autoScrollAni = new DoubleAnimation() { Duration = TimeSpan.FromSeconds(0.3), FillBehavior = FillBehavior.Stop, DecelerationRatio = 1 };
+            this.autoScrollAni = new DoubleAnimation() { Duration = TimeSpan.FromSeconds(AniDuration), FillBehavior = FillBehavior.Stop, DecelerationRatio = 1 };
             this.autoScrollAni.From = scrollLayoutRoot.HorizontalOffset;
 
             //scroll to devControl_Selected target
