@@ -168,10 +168,10 @@ namespace MediaController.Views
             else
             {
                 warningMessage = LocalizeResourceManager.GetString("STR_Z_WARNING_REFRESH_ALL");
-                var r = CommonMessageBox.Show(MsgBoxButtonType.OK | MsgBoxButtonType.CANCEL, MsgBoxIconType.Info, warningMessage);
+                var pressedButton = CommonMessageBox.Show(MsgBoxButtonType.OK | MsgBoxButtonType.CANCEL, MsgBoxIconType.Info, warningMessage);
                 // The contents are updated only after the user confirms with OK; Cancel leaves the
                 // library as it is.
-                if (r == MsgBoxButtonType.OK)
+                if (pressedButton == MsgBoxButtonType.OK)
                 {
                     (this.DataContext as PeakMainViewModel).ContentSelectorViewModel.UpdateContents();
                 }                
