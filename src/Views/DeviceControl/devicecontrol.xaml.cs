@@ -351,8 +351,7 @@ namespace MediaController.Views.DeviceControl
             // Scroll once on load so the list starts at the playing item.
             if (this.DataContext is RendererViewModel)
             {
-                var iCurIdx = (this.DataContext as RendererViewModel).CurrentIndex;
-                ScrollToIndex(iCurIdx);
+                ScrollToIndex((this.DataContext as RendererViewModel).CurrentIndex);
             }
         }
 
