@@ -570,7 +570,7 @@ namespace MediaController.Views
                     // PeakMain.bFolderMotionFlag picks whether groups drop 1500 px out of view or
                     // only get a 20 px bottom margin.
                     if (PeakMain.bFolderMotionFlag)
-                        moveThicknessKeyFrames = new SplineThicknessKeyFrame(new Thickness(0, 1500, 0, 0), TimeSpan.FromSeconds(0.5));
+                        moveThicknessKeyFrames = new SplineThicknessKeyFrame(_tkFolderViewBottomMargin, TimeSpan.FromSeconds(0.5));
                     else
                         moveThicknessKeyFrames = new SplineThicknessKeyFrame(new Thickness(0, 0, 0, 20), TimeSpan.FromSeconds(0.5));
                     thicknessKeyFrame.KeyFrames.Add(moveThicknessKeyFrames);
